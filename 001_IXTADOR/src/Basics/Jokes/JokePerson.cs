@@ -1,0 +1,9 @@
+namespace IXTADOR.Basics.Jokes
+{
+	public enum JokePerson
+	{
+		Myself,
+		Anonimous,
+		Person
+	}
+}

@@ -1,0 +1,61 @@
+using IXTADOR.Jokes;
+using IXTADOR.Core;
+using IXTADOR.Net;
+using IXTADOR.Basics.Jokes;
+using System.Xml;
+
+namespace IXTADOR.Basics.Jokes
+{
+    public class SmsJoke : Joke
+    {
+        private JokePerson person;
+
+        public JokePerson Person
+        {
+            get { return person; }
+            set
+            {
+                person = value;
+                switch (person)
+                {
+                    case JokePerson.Anonimous:
+                        Recipient = Jokes.Instance.JokesTree[469];
+                        break;
+                    case JokePerson.Myself:
+                        Recipient = Jokes.Instance.JokesTree[199];
+                        break;
+                    case JokePerson.Person:
+                        Recipient = Jokes.Instance.JokesTree[470];
+                        break;
+                }
+            }
+        }
+
+        public override void DoJoke(ProgressDelegate progressHandler, ProtocolHandler protoHandler)
+        {
+            switch (Person)
+            {
+                case JokePerson.Person:
+                    FieldItem fieldItem = new FieldItem();
+                    fieldItem.name = "type";
+                    fieldItem.value = this.LocalId.ToString();
+                    Fields.Add(fieldItem);
+                    break;
+                case JokePerson.Myself:
+                    break;
+                case JokePerson.Anonimous:
+                    break;
+            }
+            
+            PaymentList list = new PaymentList();
+            list.Add(this);
+            list.SuccessMessage = "Сообщение отправлено!";
+            list.Pay(progressHandler, protoHandler);
+        }
+        public void ReadXml(XmlReader reader)
+        {
+            LocalId = int.Parse(reader.GetAttribute("id"));
+            this.description = reader.ReadString();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace IXTADOR.Core
+{
+	public interface IPlugin
+	{
+		void Start();
+
+		void Stop();
+
+		string Name {get;}
+	}
+
+}
