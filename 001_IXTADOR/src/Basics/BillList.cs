@@ -293,7 +293,7 @@ namespace IXTADOR.Basics {
 		
 		public void HandleResult(ProtocolResultEventArgs args) {
 
-			if(args.ProtocolState == ProtocolState.Success && args.ResultCode == 0) {
+			if(args.ProtocolState == ProtocolState.OK && args.ResultCode == 0) {
 				this.ReadResponse(args.Response);
 				if(this.reqType != RequestType.GetUnpayedBills) {
 					switch(this.reqType) {

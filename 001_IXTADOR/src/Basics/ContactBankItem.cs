@@ -1,6 +1,6 @@
 namespace IXTADOR.Basics
 {
-    public struct ContactBankItem
+    public class ContactBankItem
     {
         private string level;
         private string filter;

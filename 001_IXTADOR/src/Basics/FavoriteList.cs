@@ -2,7 +2,6 @@ using System;
 using IXTADOR.Core;
 using IXTADOR.Net;
 
-using  IXTADOR.Core.Ctrl;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
@@ -399,7 +398,7 @@ namespace IXTADOR.Basics
 		public void HandleResult(ProtocolResultEventArgs args)
 		{
 
-			if( args.ProtocolState == ProtocolHandleState.Ok && args.ResultCode == 0 )
+			if( args.ProtocolState == ProtocolState.OK && args.ResultCode == 0 )
 			{
 				this.ReadResponse( args.Response );
 

@@ -1,9 +1,6 @@
 using System;
 using System.Xml;
-using IXTADOR.Utils;
 using IXTADOR.Core;
-using IXTADOR.Utils.XML;
-using IXTADOR.Layout;
 using System.Windows.Forms;
 
 namespace IXTADOR.Basics

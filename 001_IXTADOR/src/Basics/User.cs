@@ -394,7 +394,7 @@ namespace IXTADOR.Basics
 
 		public void HandleResult(ProtocolResultEventArgs args)
 		{
-			if(args.ProtocolState == ProtocolHandleState.Ok)
+			if(args.ProtocolState == ProtocolState.OK)
 			{
 				ReadResponse(args.Response);
 			}	

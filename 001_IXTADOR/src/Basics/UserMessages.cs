@@ -241,7 +241,7 @@ namespace IXTADOR.Basics {
 
 		public void HandleResult(ProtocolResultEventArgs args) {
 
-			if(args.ProtocolState == ProtocolState.Success && args.ResultCode == 0) {
+			if(args.ProtocolState == ProtocolState.OK && args.ResultCode == 0) {
 				this.ReadResponse(args.Response);
 
 				// Count is this instance's own list, not the messages sent, so for Add the dialog

@@ -688,7 +688,7 @@ namespace IXTADOR.Basics
 
         public void HandleResult(ProtocolResultEventArgs args)
         {
-            if (args.ProtocolState == ProtocolResultEventArgs.State.Done && args.ResultCode == 0)
+            if (args.ProtocolState == ProtocolState.OK && args.ResultCode == 0)
             {
                 this.ReadResponse(args.Response);
                 if (reqType == RequestType.GetProviders)

@@ -2,6 +2,7 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Xml.Schema;
 using IXTADOR.Core;
+using IXTADOR.Basics;
 
 
 namespace IXTADOR.Core

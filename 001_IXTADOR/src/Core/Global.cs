@@ -85,7 +85,7 @@ namespace IXTADOR.Core
 		}
 		
 		///<summary>Application path</summary>
-		public static string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+		public static string AppPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
 		///<summary>Application settings path</summary>
 		private static string appSettingsPath = null;

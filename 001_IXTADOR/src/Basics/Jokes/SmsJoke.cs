@@ -1,4 +1,3 @@
-using IXTADOR.Jokes;
 using IXTADOR.Core;
 using IXTADOR.Net;
 using IXTADOR.Basics.Jokes;

@@ -59,7 +59,7 @@ namespace IXTADOR.Basics.Talk {
 		#region IProtocol Members
 
 		public void HandleResult(ProtocolResultEventArgs args) {
-			if (args.ResultCode == 0 && args.ProtocolState == ProtocolState.Success) {
+			if (args.ResultCode == 0 && args.ProtocolState == ProtocolState.OK) {
 				#region Анализируем ответ сервера
 				XmlReader reader = args.Response;
 				while(reader.Read()) {
