@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using IXTADOR.Core;
-using IXTADOR.IO;
 
 namespace IXTADOR.Interface.PPC
 {

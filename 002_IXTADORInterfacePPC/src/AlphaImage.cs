@@ -63,7 +63,7 @@ namespace IXTADOR.Interface.PPC
 
 		private static IImagingFactory CreateIImagingFactory()
 		{
-			return (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+			return new ImagingFactory();
 		}
 
 		private static IImage CreateIImageFromFile(string path)

@@ -126,7 +126,7 @@ namespace IXTADOR.Interface.PPC
 					new ProtocolHandler(
 						delegate(object o, ProtocolResultEventArgs pe)
 						{
-							if(pe.ProtocolState==ProtocolState.Success &&
+							if(pe.ProtocolState==ProtocolState.OK &&
 								pe.ResultCode==0)
 							{
 								// remove from list!
@@ -153,7 +153,7 @@ namespace IXTADOR.Interface.PPC
 			                    new ProtocolHandler(
 					delegate(object o, ProtocolResultEventArgs pe)
 					{
-						if(pe.ProtocolState==ProtocolState.Success &&
+						if(pe.ProtocolState==ProtocolState.OK &&
 							pe.ResultCode==0)
 						{
 							// remove from list!
@@ -271,7 +271,7 @@ namespace IXTADOR.Interface.PPC
 				new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
 				new ProtocolHandler(delegate(object o, ProtocolResultEventArgs pe)
 				{
-					if(pe.ProtocolState==ProtocolState.Success &&
+					if(pe.ProtocolState==ProtocolState.OK &&
 						pe.ResultCode==0)
 					{
 						ok=true;

@@ -1,5 +1,4 @@
 using System;
-using IXTADOR.ApplicationManager;
 using IXTADOR.Core;
 
 using System.Drawing;

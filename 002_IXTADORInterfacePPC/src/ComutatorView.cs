@@ -384,13 +384,13 @@ namespace IXTADOR.Interface.PPC
 			// protocol first and then the payment state.
 			c.CreateCall(mskPhoneNumber.Value,new ProgressDelegate(ScreenManager.ShowModalWaitScreen),delegate(object o, ProtocolResultEventArgs pe)
 				{
-					if(pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.Complete)
+					if(pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.OK)
 					{
 						CumutatorSuccessView csv;
 						// The call counts as ordered only when the payment state is Зачислен and
 						// the service result code is 0; otherwise the service's ResultValue text
 						// is added to the error message.
-						if(c.State == PaymentState.Зачислен && c.ResultCode == 0)
+						if(c.State == PaymentState.Payed && c.ResultCode == 0)
 						{
 							csv = new CumutatorSuccessView();
 							ScreenManager.GoForward(csv);

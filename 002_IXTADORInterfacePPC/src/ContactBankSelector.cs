@@ -66,7 +66,7 @@ namespace IXTADOR.Interface.PPC
             bool success = false;
             Global.Providers.GetContactBanks(new ProgressDelegate(ScreenManager.ShowModalWaitScreen), delegate(object o, ProtocolResultEventArgs args)
             {
-                if (args.ProtocolState == ProtocolState.Successfull)
+                if (args.ProtocolState == ProtocolState.OK)
                 {
                     success = true;
                     if (instance == null)

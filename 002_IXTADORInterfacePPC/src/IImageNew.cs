@@ -162,6 +162,18 @@ namespace IXTADOR.Interface.PPC
     }
     #endregion  IImage Interface
 
+    #region IImagingFactory Interface
+    /// <summary>
+    /// The two methods of the imaging factory that AlphaImage calls; the factory is the stand-in
+    /// ImagingFactory. Each uint result is an HRESULT, 0 on success.
+    /// </summary>
+    public interface IImagingFactory
+    {
+        uint CreateImageFromFile(string filename, out IImage image);
+        uint CreateImageFromBuffer(byte[] buffer, uint size, BufferDisposalFlag disposalFlag, out IImage image);
+    }
+    #endregion IImagingFactory Interface
+
     #region ImageInfo struct
     /// <summary>
     /// The 16-byte format GUID is split into four uints; field order must stay as declared for

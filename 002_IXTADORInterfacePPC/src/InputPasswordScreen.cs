@@ -24,9 +24,9 @@ namespace IXTADOR.Interface.PPC {
 
 		public InputPasswordScreen () {
 			contents.AutoScroll=true;
-			// The description appears only in the Actived state, which LoginScreen sets just
+			// The description appears only in the WaitPasswordSMS state, which LoginScreen sets just
 			// before opening this screen on result code 0.
-			if(Global.User.State==User.Status.Actived) {
+			if(Global.User.State==User.Status.WaitPasswordSMS) {
 				SmartLabel description=new SmartLabel();
 				description.Text=STR_1+STR_2+STR_3;		
 				description.BackColor=contents.BackColor;
@@ -78,9 +78,9 @@ namespace IXTADOR.Interface.PPC {
 			if(mskPassword.Text.Trim().Length==0) return;
 			
 			Global.User.Password=mskPassword.Value;
-			// The state is saved as Accessed without any server check. The screen stack is then
+			// The state is saved as Registred without any server check. The screen stack is then
 			// cleared before the main screen opens.
-			Global.User.State=User.Status.Accessed;
+			Global.User.State=User.Status.Registred;
 			Storage.Save(Global.User); // save current state
 
 			ScreenManager.Clear();

@@ -62,7 +62,7 @@ namespace IXTADOR.Interface.PPC
 
             Global.User.CheckToExist(
                 ScreenManager.ShowModalWaitScreen,
-                (o, args) => { if (args.ProtocolState == ProtocolState.Success) ok = true; ScreenManager.ShowMessageBox(args.Message); },
+                (o, args) => { if (args.ProtocolState == ProtocolState.OK) ok = true; ScreenManager.ShowMessageBox(args.Message); },
                 true);
 
             // Only the two registration states lead on; any other user state leaves the user on
@@ -70,7 +70,7 @@ namespace IXTADOR.Interface.PPC
             if (ok)
                 switch (Global.User.State)
                 {
-                    case User.Status.NotRegistred:
+                    case User.Status.NotRegister:
                         ScreenManager.GoForward(new RegisterPinDialog());
                         break;
                     case User.Status.Registred:

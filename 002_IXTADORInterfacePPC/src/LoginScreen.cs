@@ -59,7 +59,7 @@ namespace IXTADOR.Interface.PPC
 			contents.Controls.Add(mskLogin);
 
 			// password
-			if(Core.Global.User.State==IXTADOR.Basics.User.Status.AwaitConfirmation) {
+			if(Core.Global.User.State==IXTADOR.Basics.User.Status.WaitInputPassword) {
 				this.PutPasswordField();
 			}
 		}
@@ -81,25 +81,25 @@ namespace IXTADOR.Interface.PPC
 					new ProtocolHandler(delegate(object o, ProtocolResultEventArgs args) {
 
 					// Post operation processing
-					if(args.ProtocolState==ProtocolState.Completed) {
+					if(args.ProtocolState==ProtocolState.OK) {
 						switch(args.ResultCode) {
-							// Actived makes InputPasswordScreen show its SMS description.
+							// WaitPasswordSMS makes InputPasswordScreen show its SMS description.
 							case 0:// user has got password by SMS and has allready registered.
-								Global.User.State=IXTADOR.Basics.User.Status.Actived;
+								Global.User.State=IXTADOR.Basics.User.Status.WaitPasswordSMS;
 								Storage.Save(Global.User); // save current state
 								ScreenManager.GoForward(new InputPasswordScreen());
 								break;
 
-							// 299 and 317 both persist AwaitConfirmation and add the password
+							// 299 and 317 both persist WaitInputPassword and add the password
 							// field; 317 also shows a message first.
 							case 299:
-								Global.User.State=IXTADOR.Basics.User.Status.AwaitConfirmation;
+								Global.User.State=IXTADOR.Basics.User.Status.WaitInputPassword;
 								Storage.Save(Global.User);
 								this.PutPasswordField(); 
 								break;
 
 							case 317:
-								Global.User.State=IXTADOR.Basics.User.Status.AwaitConfirmation;
+								Global.User.State=IXTADOR.Basics.User.Status.WaitInputPassword;
 								Storage.Save(Global.User);
 								ScreenManager.ShowMessageBox("SMS сообщение с платежным паролем уже было отослано ранее");
 								this.PutPasswordField(); 
@@ -119,7 +119,7 @@ namespace IXTADOR.Interface.PPC
 			}
 			else { // user has Password - run programm
 				// The entered password is stored as is; nothing here checks it against the server.
-				Global.User.State=IXTADOR.Basics.User.Status.Accessed;
+				Global.User.State=IXTADOR.Basics.User.Status.Registred;
 				Storage.Save(Global.User);
 
 				ScreenManager.Clear();

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
+using IXTADOR.Core;
 using OpenNETCF.Windows.Forms;
 
 namespace IXTADOR.Interface.PPC

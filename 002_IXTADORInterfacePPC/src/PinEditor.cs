@@ -135,8 +135,8 @@ namespace IXTADOR.Interface.PPC
                 // screen stack is cleared so Back cannot return to login.
                 case Mode.WaitPin:
                     {
-                        Global.User.Pin = mskPin.Value;
-                        Global.User.State = User.Status.WasRegistred;
+                        Global.User.Password = mskPin.Value;
+                        Global.User.State = User.Status.Registred;
                         Storage.Save(Global.User);
                         ScreenManager.Clear();
                         ScreenManager.GoForward(MainScreen.Instance);
@@ -144,8 +144,8 @@ namespace IXTADOR.Interface.PPC
                     }
                 case Mode.Registred:
                     {
-                        Global.User.State = User.Status.WasRegistred;
-                        Global.User.Pin = mskPin.Value;
+                        Global.User.State = User.Status.Registred;
+                        Global.User.Password = mskPin.Value;
                         Storage.Save(Global.User);
                         ScreenManager.Clear();
                         ScreenManager.GoForward(MainScreen.Instance);
@@ -159,9 +159,9 @@ namespace IXTADOR.Interface.PPC
 								{
 									// The new PIN is stored only after server success; the
 									// server's message is shown in either case.
-									if (pe.ProtocolState == ProtocolState.Success && pe.ResultCode == 0 )
+									if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0 )
 									{
-										Global.User.Pin = mskPin.Value;
+										Global.User.Password = mskPin.Value;
 										Storage.Save(Global.User);
 										ScreenManager.GoHome();
 									}
@@ -177,7 +177,7 @@ namespace IXTADOR.Interface.PPC
                         Boolean fres = Global.User.RetrievePin(mskPin.Value);
                         if (fres)
                         {
-                            Global.User.Pin = mskPin.Value;
+                            Global.User.Password = mskPin.Value;
                             Storage.Save(Global.User);
                             // The app goes home before the confirmation box, so the box appears
                             // over the home screen.

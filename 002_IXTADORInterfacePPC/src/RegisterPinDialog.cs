@@ -63,18 +63,18 @@ namespace IXTADOR.Interface.PPC
         {
 			// A placeholder PIN is set before the request; the real PIN arrives later by SMS and
 			// is entered in WaitPin mode.
-			Global.User.Pin = "0000";
-            Global.User.RegisterNewPin(
+			Global.User.Password = "0000";
+            Global.User.Register(
                 ScreenManager.ShowModalWaitScreen, 
                 (o, pe) =>
                     {
                         // Both the transport and the server result code must succeed; otherwise
                         // the server's message is shown and the user stays here.
-                        if (pe.ProtocolState == ProtocolState.Success && pe.ResultCode == 0)
+                        if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
                         {
-                            // WaitPin is saved so that on the next start the user is taken to
+                            // WaitPasswordSMS is saved so that on the next start the user is taken to
                             // entry of the SMS PIN.
-                            Global.User.State = User.Status.WaitPin;
+                            Global.User.State = User.Status.WaitPasswordSMS;
                             Storage.Save(Global.User);
                             ScreenManager.ShowMessageBox("Ваша регистрация успешно завершена, дождитесь SMS сообщение, затем используйте полученный PIN-код для входа в систему.", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 							// Settings are saved and plugins stopped before Application.Exit,

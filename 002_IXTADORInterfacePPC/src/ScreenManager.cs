@@ -353,16 +353,16 @@ namespace IXTADOR.Interface.PPC{
                     return DialogResult.Ignore;
 
                 switch (dlgMsg.icon) {
-                    case DialogMessage.IconType.error:
+                    case DialogMessage.IconType.Hand:
                         icon = MessageBoxIcon.Hand;
                         break;
-                    case DialogMessage.IconType.ask:
+                    case DialogMessage.IconType.Question:
                         icon = MessageBoxIcon.Question;
                         break;
-                    case DialogMessage.IconType.warning:
+                    case DialogMessage.IconType.Exclamation:
                         icon = MessageBoxIcon.Exclamation;
                         break;
-                    case DialogMessage.IconType.info:
+                    case DialogMessage.IconType.Asterisk:
                         icon = MessageBoxIcon.Asterisk;
                         break;
                     default:

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using IXTADOR.Interface.PPC;
-using IXTADOR.Interface.PPC.VisualElements;
 
 namespace IXTADOR.Interface.PPC
 {

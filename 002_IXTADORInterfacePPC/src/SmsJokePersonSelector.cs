@@ -5,11 +5,9 @@ using System.Drawing;
 using Bitmap = System.Drawing.Bitmap;
 
 using Core = IXTADOR.Core;
-using Confg = IXTADOR.Core.Configuration;
 using Global = IXTADOR.Core.Global;
 using IXTADOR.Core;
 using IXTADOR.Basics.Jokes;
-using IXTADOR.Interface.PPC.VisualElements;
 
 namespace IXTADOR.Interface.PPC
 {
@@ -86,7 +84,7 @@ namespace IXTADOR.Interface.PPC
 
 			// Sets the person and cost label directly, whether or not the Checked change above
 			// raised an event.
-			SelPerson = JokePerson.Self;
+			SelPerson = JokePerson.Myself;
 		}
 
 		#endregion
@@ -99,15 +97,15 @@ namespace IXTADOR.Interface.PPC
 		{
 			if (rbMyself.Checked)
 			{
-				SelPerson = JokePerson.Self;
+				SelPerson = JokePerson.Myself;
 			}
 			else if (rbAnonimous.Checked)
 			{
-				SelPerson = JokePerson.Anonymouse;
+				SelPerson = JokePerson.Anonimous;
 			}
 			else if (rbPerson.Checked)
 			{
-				SelPerson = JokePerson.Some;
+				SelPerson = JokePerson.Person;
 			}
 		}
 
@@ -125,16 +123,16 @@ namespace IXTADOR.Interface.PPC
 			{
 				this.selPerson = value;
 				switch (this.selPerson) {
-					case JokePerson.Anonymouse:
+					case JokePerson.Anonimous:
 						// Each sender type reads its price from its own fixed JokesTree key.
 						this.lSumm.Text = cost + 
 							Jokes.Instance.JokesTree[469].fixedSum.ToString("full");
 						break;
-					case JokePerson.Self:
+					case JokePerson.Myself:
 						this.lSumm.Text = cost + 
 							Jokes.Instance.JokesTree[199].fixedSum.ToString("full");
 						break;
-					case JokePerson.Some:
+					case JokePerson.Person:
 						this.lSumm.Text = cost + 
 							Jokes.Instance.JokesTree[470].fixedSum.ToString("full");
 						break;
@@ -184,7 +182,7 @@ namespace IXTADOR.Interface.PPC
 		{
 			// Only "From…" needs a concrete SMS joke chosen from the list. The other choices use a
 			// bare SmsJoke that carries only Person.
-			if (selPerson == JokePerson.Some)
+			if (selPerson == JokePerson.Person)
 			{
 				// A new list instead of the shared Instance, so this is the only Complete handler
 				// on it.

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using IXTADOR.Core;
-using IXTADOR.Log;
 using IXTADOR.Net;
 using IXTADOR.Basics;
 using System.IO;

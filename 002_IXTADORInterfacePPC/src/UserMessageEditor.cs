@@ -194,7 +194,7 @@ namespace IXTADOR.Interface.PPC
                 {
                     // The screen is closed only on success. The server message is shown in every
                     // case.
-                    if (pe.ProtocolState == ProtocolState.Succeeded && pe.ResultCode == 0)
+                    if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
                         ScreenManager.GoBack();
 
                     ScreenManager.ShowMessageBox(pe.Message);

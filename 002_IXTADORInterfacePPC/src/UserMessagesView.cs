@@ -38,7 +38,7 @@ namespace IXTADOR.Interface.PPC
 				new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
 				delegate(object o, ProtocolResultEventArgs pe)
 				{
-					if (pe.ProtocolState == ProtocolState.Completed &&
+					if (pe.ProtocolState == ProtocolState.OK &&
 						pe.ResultCode == 0)
 					{
 						ok = true;
@@ -290,7 +290,7 @@ namespace IXTADOR.Interface.PPC
 					new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
 					delegate(object o, ProtocolResultEventArgs pe)
 					{
-						if (pe.ProtocolState == ProtocolState.Completed &&
+						if (pe.ProtocolState == ProtocolState.OK &&
 							pe.ResultCode == 0)
 						{
 							// The message is removed locally only after server success. The list

@@ -3,7 +3,6 @@ using System.Text;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using IXTADOR.SmsCore;
 using IXTADOR.Core;
 using IXTADOR.Basics;
 using Microsoft.WindowsCE.Forms;

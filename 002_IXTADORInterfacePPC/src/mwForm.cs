@@ -67,7 +67,7 @@ namespace IXTADOR.Interface.PPC
 		{
 			get{
 				User.Status status = Global.User.State;
-				if(status == User.Status.Succesfully)
+				if(status == User.Status.Registred)
 					return MainScreen.Instance;
 				
 				return new LoginScreen();

@@ -1,7 +1,6 @@
 using	System;
 using	System.Windows.Forms;
 using	IXTADOR.Core;
-using	IXTADOR.SmsCore;
 using	IXTADOR.Basics;
 
 namespace IXTADOR.Interface.PPC
@@ -48,7 +47,7 @@ namespace IXTADOR.Interface.PPC
 			item = new AlphaImageControl("yesturday_actv.png", "yesturday_psv.png", "За вчера");
 			item.Click += new EventHandler(delegate (object sender, EventArgs e)
 			{
-				ScreenManager.GoForward(ReportsView.CreateReports(PaymentList.Period.Yesturday));
+				ScreenManager.GoForward(ReportsView.CreateReports(PaymentList.Period.Yesterday));
 			});
 			Controls.Add(item);
 

@@ -2,7 +2,6 @@ using	System;
 using	System.Drawing;
 using	System.Windows.Forms;
 using	IXTADOR.Core;
-using	IXTADOR.SmsCore;
 using	IXTADOR.Basics;
 using	Microsoft.WindowsCE.Forms;
 
@@ -114,7 +113,7 @@ namespace IXTADOR.Interface.PPC
 			switch(pay.State)
 			{
 				case PaymentState.Processing: color = VisualStyle.PaymentProcessing; break;
-				case PaymentState.WaitSMS: color = VisualStyle.PaymentWaitSms; break;
+				case PaymentState.WaitSms: color = VisualStyle.PaymentWaitSms; break;
 				case PaymentState.Payed: color = VisualStyle.PaymentPayed; break;
 				case PaymentState.Fail: color = VisualStyle.PaymentFail; break;
 				default: color = VisualStyle.PaymentProcessing; break;
@@ -167,7 +166,7 @@ namespace IXTADOR.Interface.PPC
 			switch(pperiod)
 			{
 				case PaymentList.Period.Week: if(repViewWeek!=null) return repViewWeek; break;
-				case PaymentList.Period.Yesturday: if(repViewYesterday!=null) return repViewYesterday; break;
+				case PaymentList.Period.Yesterday: if(repViewYesterday!=null) return repViewYesterday; break;
 				case PaymentList.Period.Today: if(repViewToday!=null) return repViewToday; break;
 			}
 			bool ok = false;
@@ -175,7 +174,7 @@ namespace IXTADOR.Interface.PPC
 			pays.GetReports(new ProgressDelegate(ScreenManager.ShowModalWaitScreen), delegate(object o, Net.ProtocolResultEventArgs e)
 			{
 				ScreenManager.ShowMessageBox(e.Message);
-				if(e.ProtocolState==Net.ProtocolState.Normal && e.ResultCode == 0) ok = true;
+				if(e.ProtocolState==Net.ProtocolState.OK && e.ResultCode == 0) ok = true;
 			}, pperiod);
 			if(ok)
 			{
@@ -183,7 +182,7 @@ namespace IXTADOR.Interface.PPC
 				switch(pperiod)
 				{
 					case PaymentList.Period.Week: repViewWeek = rv; break;
-					case PaymentList.Period.Yesturday: repViewYesterday = rv; break;
+					case PaymentList.Period.Yesterday: repViewYesterday = rv; break;
 					case PaymentList.Period.Today: repViewToday = rv; break;
 				}
 				return rv;

@@ -497,6 +497,10 @@ namespace IXTADOR.Interface.PPC
         /// от границы контрола, в который они помещены
         /// </summary>
         protected int boundsOffsetVertical = 3;
+        /// <summary>
+        /// Отступы элементов, которые экран располагает сам
+        /// </summary>
+        protected int offsetLeft = 5, offsetTop = 3, btnSpace = 5;
 
         /// <summary>
         /// Цвет заголовка, который устанавливается для data binding

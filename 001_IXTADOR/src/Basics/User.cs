@@ -212,6 +212,25 @@ namespace IXTADOR.Basics
 			conn.Send((IProtocol ) this );
 		}
 
+		public void CheckToExist(ProgressDelegate handler, ProtocolHandler proto, bool needCheckToExist)
+		{
+			this.needCheckToExist = needCheckToExist;
+			Register(handler, delegate(object o, ProtocolResultEventArgs args)
+			{
+				if (args.ProtocolState == ProtocolState.OK)
+					State = args.ResultCode == 299 ? Status.Registred : Status.NotRegister;
+				if (proto != null) proto(o, args);
+			});
+		}
+
+		private string newPassword;
+		public void ChangePINOnServer(ProgressDelegate handler, ProtocolHandler proto, string newPin)
+		{
+			newPassword = newPin;
+			Enter(handler, proto);
+			newPassword = null;
+		}
+
 
 		#endregion // Public methods
 
@@ -359,6 +378,8 @@ namespace IXTADOR.Basics
 					request.Append("<extra name=\"phone\">" + EscapeXml( this.Login ) + "</extra>");
 					break;
 				case RequestType.Enter:
+					if (newPassword != null)
+						request.Append("<extra name=\"new-password\">" + EscapeXml(newPassword) + "</extra>");
 					break;
 			}
 			request.Append( "</request>" );

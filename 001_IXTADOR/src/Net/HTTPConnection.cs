@@ -136,7 +136,7 @@ namespace IXTADOR.Net
         private Thread workThread = null;
         private bool isWorking = false;
         private bool isCancelled = false;
-        private static bool extremalClose = false;
+        private bool extremalClose = false;
         private object lockflag = new object();
 
         private bool isNeedsNextUrl = true;
@@ -219,6 +219,8 @@ namespace IXTADOR.Net
             for (urlListItem = 0; urlListItem < urlList.Count; urlListItem++)
             {
                 isWorking = true;
+                protocolState = ProtocolState.OK;
+                exception = null;
                 currentUrl = ((Uri)HTTPConnection.urlList[urlListItem]);
 
                 workThread = new Thread(new ThreadStart(ProcessWorker));

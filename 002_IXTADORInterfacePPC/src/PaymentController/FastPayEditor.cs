@@ -3,7 +3,6 @@ using System;
 using System.Windows.Forms;
 
 using IXTADOR.Core;
-using IXTADOR.Log;
 using IXTADOR.Net;
 using IXTADOR.Basics;
 using IXTADOR.Interface.PPC;

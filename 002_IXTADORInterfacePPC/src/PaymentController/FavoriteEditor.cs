@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using IXTADOR.Interface.PPC;
 using IXTADOR.Core;
 using IXTADOR.Basics;
-using IXTADOR.Log;
 
 namespace IXTADOR.Interface.PPC.PaymentController
 {

@@ -186,7 +186,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 				{
 					// Only a completed request with result code 0 replaces the global favourites
 					// and saves them.
-					if (pe.ProtocolState == ProtocolState.Completed &&
+					if (pe.ProtocolState == ProtocolState.OK &&
 						pe.ResultCode == 0)
 					{
 						ScreenManager.ShowMessageBox(pe.Message);

@@ -312,7 +312,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 				new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
 				delegate(object o, ProtocolResultEventArgs pe)
 				{
-					if (pe.ProtocolState == ProtocolState.Completed &&
+					if (pe.ProtocolState == ProtocolState.OK &&
 						pe.ResultCode == 0)
 					{
 						// Only on success is the global tree replaced, saved and rebuilt. The

@@ -31,7 +31,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 					ProviderTree providers=new ProviderTree();
 					providers.GetServerProviders(ScreenManager.ShowModalWaitScreen,
 					new ProtocolHandler(delegate(object o, ProtocolResultEventArgs pe) {
-						if(pe.ProtocolState==ProtocolState.Completed && pe.ResultCode==0) {
+						if(pe.ProtocolState==ProtocolState.OK && pe.ResultCode==0) {
 							Global.Providers=providers;
 							Storage.Save(Global.Providers);
 						}

@@ -116,12 +116,12 @@ namespace IXTADOR.Interface.PPC.PaymentController
             IXTADOR.Core.Global.User.Config.showSharedRegion = true;
             ProviderTree ptree = new ProviderTree();
             ptree.GetServerProviders
-                (progh: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
-                ph: (o, pe) => 
+                (handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
+                proto: (o, pe) => 
                     {
                         // Success needs both a succeeded protocol state and a result code of 0.
                         // Any other combination counts as a failure and shows the server message.
-                        if (pe.ProtocolState == ProtocolState.Succeeded && pe.ResultCode == 0)
+                        if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
                         {
                             // The global tree is replaced only on success, so a failed reload
                             // keeps the providers that were already loaded.
@@ -135,7 +135,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
                         ok = false;
                         ScreenManager.ShowMessageBox(pe.Message);
                     },
-                showSharedRegion: IXTADOR.Core.Global.User.Config.showSharedRegion);
+                regionShared: IXTADOR.Core.Global.User.Config.showSharedRegion);
 
             return ok;
         }
@@ -152,12 +152,12 @@ namespace IXTADOR.Interface.PPC.PaymentController
             IXTADOR.Basics.FavoriteList flist = new IXTADOR.Basics.FavoriteList();
             flist.GetFavoritesFromServer
                 (
-                progh: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
-                ph: (o, pe) =>
+                handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
+                proto: (o, pe) =>
                     {
                         // The global list is replaced only on success, so a failed load leaves
                         // AlreadyLoaded false and the next Create retries.
-                        if (pe.ProtocolState == ProtocolState.Succeeded && pe.ResultCode == 0)
+                        if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
                         {
                             // передаём ответ
                             IXTADOR.Core.Global.Favorites = flist;
@@ -225,11 +225,11 @@ namespace IXTADOR.Interface.PPC.PaymentController
             // добавляем в нему наш избранный
             pl.Add(favorite);
             // отправляем на сервер, наш список
-            pl.Pay(progh: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellabe),
-                   ph: (obj, pe) =>
+            pl.Pay(handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellabe),
+                   proto: (obj, pe) =>
                     {
                         // проверяем результат
-                        if (pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.Succeeded)
+                        if (pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.OK)
                         {
                             // The request can succeed as a whole while the payment itself is
                             // refused; the favourite's own ResultCode tells the two apart.
@@ -264,8 +264,8 @@ namespace IXTADOR.Interface.PPC.PaymentController
                 {
                     // отсылаем на сервер
                     IXTADOR.Core.Global.Favorites.AddFavoritesToServer
-                        (progh: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
-                        ph: (obj, pe) =>
+                        (handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
+                        proto: (obj, pe) =>
                         {
                             // закрываем окно редактирования
                             ScreenManager.GoBack();
@@ -278,7 +278,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 
                             favoritesView.RefreshList();                
                         }
-                        , favs: new FavoritePayment[] { (FavoritePayment)view.EditedPayment });
+                        , favorites: new FavoritePayment[] { (FavoritePayment)view.EditedPayment });
                 };
         }
 
@@ -292,13 +292,13 @@ namespace IXTADOR.Interface.PPC.PaymentController
             // The list is not refreshed and no message is shown here. The callback only saves the
             // global list, whatever the result was.
             IXTADOR.Core.Global.Favorites.RemoveFavoritesFromServer
-                (progh: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
-                ph: (o, pe) => 
+                (handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
+                proto: (o, pe) => 
                 {
                     // Saves the global list even when the request failed.
                     IXTADOR.Core.Storage.Save(IXTADOR.Core.Global.Favorites);
                 },
-                favs: favs);
+                favorites: favs);
         }
 
         /// <summary>
@@ -338,8 +338,8 @@ namespace IXTADOR.Interface.PPC.PaymentController
 
                         // отсылаем на сервер
                         Global.Favorites.AddFavoritesToServer
-                            (progh: new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
-                            ph: (obj, pe) =>
+                            (handler: new ProgressDelegate(ScreenManager.ShowModalWaitScreen),
+                            proto: (obj, pe) =>
                             {
                                 // Returns straight to the favourites view, which also drops the
                                 // provider tree screen sitting between the two.
@@ -348,14 +348,14 @@ namespace IXTADOR.Interface.PPC.PaymentController
 
                                 // Unlike the edit flow, the list is refreshed and saved only on
                                 // full success.
-                                if(pe.ProtocolState == ProtocolState .Succeeded && pe.ResultCode == 0)
+                                if(pe.ProtocolState == ProtocolState .OK && pe.ResultCode == 0)
                                 {
                                     favoritesView.RefreshList();
                                     IXTADOR.Core.Storage.Save(IXTADOR.Core.Global.Favorites);
                                 }
                                 
                             },
-                            favs: new FavoritePayment[] { favData });
+                            favorites: new FavoritePayment[] { favData });
                     };
 
                     // обрабатываем событие "назад"
