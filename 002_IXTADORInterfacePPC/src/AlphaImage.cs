@@ -78,7 +78,8 @@ namespace IXTADOR.Interface.PPC
 		{
 			IImagingFactory factory = CreateIImagingFactory();
 			IImage img;
-			MemoryStream resStream = (MemoryStream)assembly.GetManifestResourceStream(resourceName);
+			MemoryStream resStream = new MemoryStream();
+			assembly.GetManifestResourceStream(resourceName).CopyTo(resStream);
 			// GetBuffer returns the stream's whole internal array, so the real data length is
 			// passed separately from the stream length.
 			byte[] data = resStream.GetBuffer();

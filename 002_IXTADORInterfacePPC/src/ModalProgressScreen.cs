@@ -61,7 +61,7 @@ namespace IXTADOR.Interface.PPC
 
         private void DisableBackground()
         {
-            this.Invoke(new EventHandler(delegate(object sender, EventArgs e)
+            ScreenManager.MainForm.Invoke(new EventHandler(delegate(object sender, EventArgs e)
             {
                 ScreenManager.CurrentScreen.Control.Enabled = false;
                 foreach (Control child in ScreenManager.CurrentScreen.Control.Controls)
@@ -71,7 +71,7 @@ namespace IXTADOR.Interface.PPC
 
         private void EnableBackground()
         {
-            this.Invoke(new EventHandler(delegate(object sender, EventArgs e)
+            ScreenManager.MainForm.Invoke(new EventHandler(delegate(object sender, EventArgs e)
             {
                 ScreenManager.CurrentScreen.Control.Enabled = true;
                 foreach (Control child in ScreenManager.CurrentScreen.Control.Controls)

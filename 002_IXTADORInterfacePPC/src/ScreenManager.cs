@@ -197,10 +197,7 @@ namespace IXTADOR.Interface.PPC{
 
         public static void Clear() {
             form.SuspendLayout();
-            // Removes the forms' controls while enumerating the same collection.
-            foreach (Control c in form.Controls) {
-                form.Controls.Remove(c);
-            }
+            form.Controls.Clear();
             screens.Clear();
             form.Menu = null;
             form.ResumeLayout();

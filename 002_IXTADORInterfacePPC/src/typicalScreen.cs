@@ -77,7 +77,9 @@ namespace IXTADOR.Interface.PPC
             graph = CreateGraphics();
 
             // создаёт реальную графику компактного фреймворка
-            gex = GraphicsEx.FromHdc(graph.GetHdc());
+            IntPtr hdc = graph.GetHdc();
+            gex = GraphicsEx.FromHdc(hdc);
+            graph.ReleaseHdc(hdc);
             // получаем высоту заголовка
             headerHeight = (int)graph.MeasureString("A", VisualStyle.HeaderFont).Height;
 
@@ -205,6 +207,9 @@ namespace IXTADOR.Interface.PPC
         /// <param name="e"></param>
         protected override void OnResize(EventArgs e)
         {
+            // Creating the handle in the constructor resizes before graph is set
+            if (graph == null)
+                return;
             // расположение основного контрола
             int hOffset = 5;
             // A 5-pixel margin around Contents, inside the 1-pixel frame drawn in OnPaint.
