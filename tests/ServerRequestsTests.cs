@@ -18,8 +18,13 @@ namespace IXTADOR.Tests
 		public PaymentServer Server = new PaymentServer(100m);
 		public StringWriter Sms = new StringWriter();
 
+		// The running program's listener (mwForm's), set aside while the core is tested alone
+		readonly object listener = Listener.GetValue(null);
+		static readonly System.Reflection.FieldInfo Listener = typeof(HTTPConnection).GetField("ProtocolListener", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
 		public ServerStand()
 		{
+			Listener.SetValue(null, null);
 			Server.Out = TextWriter.Synchronized(Sms);
 			Server.Start(0);
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
@@ -28,6 +33,7 @@ namespace IXTADOR.Tests
 		public void Dispose()
 		{
 			Server.Stop();
+			Listener.SetValue(null, listener);
 		}
 	}
 

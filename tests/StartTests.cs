@@ -1,0 +1,80 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using IXTADOR.Basics;
+using IXTADOR.Core;
+using IXTADOR.Interface.PPC;
+using Xunit;
+
+namespace IXTADOR.Tests
+{
+	/// <summary>
+	/// Sign-up, password, sign-in and the main screen, as mwForm starts them
+	/// </summary>
+	[Collection("Program")]
+	public class StartTests
+	{
+		readonly ProgramRun run;
+
+		public StartTests(ProgramRun run)
+		{
+			this.run = run;
+		}
+
+		[Fact]
+		public void StartShowsLoginScreenThatRefusesAShortNumber()
+		{
+			Assert.Equal(typeof(LoginScreen), run.FirstScreen);
+			LoginScreen login = run.Do(() => new LoginScreen());
+			run.Do(() => ScreenManager.GoForward(login));
+			run.Do(() => ProgramRun.Get<MaskedEdit>(login, "mskLogin").Value = "903123");
+			run.Call(login, "OnOK", null, EventArgs.Empty);
+			Assert.Equal("Номер телефона введён неверно.", run.LastMessage);
+			Assert.Same(login, run.Current);
+		}
+
+		[Fact]
+		public void NewNumberRegistersAndItsPasswordLeadsToTheMainScreen()
+		{
+			string[] user = run.SignUp();
+			Assert.Equal(User.Status.Registred, Global.User.State);
+			Assert.Equal(user[1], Global.User.Password);
+			Assert.Equal("Баланс: 100.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+		}
+
+		[Fact]
+		public void KnownNumberSignsInWithItsPasswordAndAWrongOneEndsAtReminder()
+		{
+			string[] user = run.SignUp();
+			foreach (string password in new[] { user[1], "000000" })
+			{
+				LoginScreen login = run.Do(() => new LoginScreen());
+				run.Do(() => ScreenManager.GoForward(login));
+				run.Do(() => ProgramRun.Get<MaskedEdit>(login, "mskLogin").Value = user[0]);
+				run.Call(login, "OnOK", null, EventArgs.Empty);
+				Assert.Equal(User.Status.WaitInputPassword, Global.User.State);
+				run.Do(() => ProgramRun.Get<MaskedEdit>(login, "mskPassword").Value = password);
+				run.Call(login, "OnOK", null, EventArgs.Empty);
+			}
+			Assert.IsType<ReminderView>(run.Current);
+			run.Do(() => ScreenManager.GoBack());
+			Assert.IsType<MainScreen>(run.Current);
+		}
+
+		[Fact]
+		public void MainScreenAsksForTheBalanceAndExitSavesTheSettingsForTheNextStart()
+		{
+			string[] user = run.SignUp();
+			run.Do(() => Global.User.Balance = new Money());
+			Assert.Equal("Баланс: 0.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			run.Menu("Баланс");
+			Assert.Equal("Баланс: 100.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+
+			run.Call(run.Form, "mwForm_Closing", null, new System.ComponentModel.CancelEventArgs());
+			run.Do(() => Global.User.Login = "");
+			Global.LoadSettings();
+			Assert.Equal(user[0], Global.User.Login);
+			Assert.IsType<MainScreen>(run.Do(() => typeof(mwForm).GetProperty("FirstForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Form)));
+		}
+	}
+}
