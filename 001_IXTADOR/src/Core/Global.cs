@@ -153,16 +153,14 @@ namespace IXTADOR.Core
 			{
 				StringBuilder sb = new StringBuilder("BUG REPORT");
 				sb.Append("\r\n");
-				// Uses the device's current culture rather than the fixed application format.
-				sb.Append(DateTime.Now.ToString("D", DateTimeFormatInfo.CurrentInfo));
+				sb.Append(DateTime.Now.ToString("D", DateTimeFormat));
 				sb.Append("\r\n");
 				if(caller != null)
 				{
-					// No line break follows the caller type, so it runs into the next part of the
-					// report.
 					Type t = caller.GetType();
 					sb.Append("Caller type: ");
 					sb.Append(t.FullName.ToString());
+					sb.Append("\r\n");
 				}
 				if(ex != null)
 				{

@@ -74,6 +74,7 @@ namespace IXTADOR.Net
 				exception = ex;
 			}
 			if(Complete != null) Complete(this, EventArgs.Empty);
+			Complete = null;
 			// The handler is called even after failure or cancel, and a null handler throws here.
 			handler(this, new NetworkResultEventArgs(isCancel, exception));
 		}
