@@ -40,7 +40,8 @@ namespace IXTADOR.Tests
 			Server.Start(0);
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
 			foreach (string file in Directory.GetFiles(Global.AppSettingsPath))
-				File.Delete(file);
+				if (!file.EndsWith("Jokes.xml"))
+					File.Delete(file);
 			Global.User.State = User.Status.NotRegister;
 			Global.User.Login = Global.User.Password = "";
 

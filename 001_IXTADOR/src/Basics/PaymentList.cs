@@ -225,6 +225,9 @@ namespace IXTADOR.Basics
 			if (args.ProtocolState == ProtocolState.OK && args.ResultCode == 0)
 			{
 				this.ReadResponse(args.Response);
+				if (reqType != RequestType.GetReports)
+					args.Message = ((Payment)elems[0]).ResultCode == 0 ? new DialogMessage(succMessage, "", DialogMessage.IconType.Asterisk)
+						: new DialogMessage(((Payment)elems[0]).ResultValue, "Внимание", DialogMessage.IconType.Exclamation);
 			}
 
 			if (proto != null) proto(this, args);

@@ -22,6 +22,14 @@ namespace IXTADOR.Basics.Jokes
 		}
 
 		/// <summary>
+		/// Jokes.cs sorts its lists by this: by description, not by the payment date
+		/// </summary>
+		public override int CompareTo(object obj)
+		{
+			return string.Compare(description, ((Joke)obj).description);
+		}
+
+		/// <summary>
 		/// Sends the prank as a payment
 		/// </summary>
 		public abstract void DoJoke(ProgressDelegate progressHandler, ProtocolHandler protoHandler);

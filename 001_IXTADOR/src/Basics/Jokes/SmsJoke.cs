@@ -35,10 +35,14 @@ namespace IXTADOR.Basics.Jokes
             switch (Person)
             {
                 case JokePerson.Person:
-                    FieldItem fieldItem = new FieldItem();
-                    fieldItem.name = "type";
+                    FieldItem fieldItem = Fields["type"];
+                    if (fieldItem == null)
+                    {
+                        fieldItem = new FieldItem();
+                        fieldItem.name = "type";
+                        Fields.Add(fieldItem);
+                    }
                     fieldItem.value = this.LocalId.ToString();
-                    Fields.Add(fieldItem);
                     break;
                 case JokePerson.Myself:
                     break;
