@@ -157,6 +157,7 @@ namespace IXTADOR.Tests
 		public string[] SignUp()
 		{
 			string phone = NewPhone();
+			Do(() => Global.User.State = User.Status.NotRegister);
 			LoginScreen login = Do(() => new LoginScreen());
 			Do(() => ScreenManager.GoForward(login));
 			Do(() => Get<MaskedEdit>(login, "mskLogin").Value = phone);
