@@ -23,10 +23,11 @@ namespace IXTADOR.Interface.PPC
 			this.list.ItemActivate += this.list_ItemActivate;
 			this.Controls.Add(this.list);
 			this.Controls.Add(this.menu);
-			// The menu starts closed and opens only on item activation.
-			this.menu.Close();
 
 			Graphics g = this.CreateGraphics();
+			// The menu starts closed and opens only on item activation. Closed only once the handle
+			// above exists: Mono leaves a child hidden before that outside this control's window.
+			this.menu.Close();
 			// The header is one and a half lines of plain text plus 3 pixels. For example, a text
 			// height of 14 gives 14 * 1.5 + 3 = 24.
 			this.headerHeight = (int)(g.MeasureString("Z", VisualStyle.PlainTextFont).Height * 1.5 + 3);

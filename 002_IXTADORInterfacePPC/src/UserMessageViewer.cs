@@ -93,12 +93,10 @@ namespace IXTADOR.Interface.PPC
 
         private void OnReply(object sender, System.EventArgs e)
         {
-            // This editor is set up and then never used. The screen that is pushed is a separate
-            // one built from msg.
-            UserMessageEditor umed = new UserMessageEditor();
+            UserMessageEditor umed = new UserMessageEditor(msg);
             umed.HeaderText = "Ответить";
 
-            ScreenManager.GoForward(new UserMessageEditor(msg));
+            ScreenManager.GoForward(umed);
         }
 
         public override ContentsResizeMode ResizeMode
