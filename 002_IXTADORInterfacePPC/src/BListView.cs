@@ -33,8 +33,7 @@ namespace IXTADOR.Interface.PPC
 		/// </summary>
 		public BListItem SelectedItem
 		{
-			// This throws when nothing is selected (-1) or when the index is past the end.
-			get { return BaseItems [SelectedIndex] as BListItem;  }
+			get { return SelectedIndex < 0 || SelectedIndex >= BaseItems.Count ? null : BaseItems [SelectedIndex] as BListItem;  }
 		}
 		/// <summary>
 		/// Сообщение, оображаемое, если в списке нет ни одного элемента

@@ -386,7 +386,7 @@ namespace IXTADOR.Interface.PPC
 			prevSelection = selectedIndex;
 			// The tapped row comes from the tap height, so a tap below the last item gives an
 			// index past Count; PaintItem ignores it.
-			selectedIndex = vScroll.Value + e.Y / ItemHeight;
+			selectedIndex = Math.Max(vScroll.Value, 0) + e.Y / ItemHeight;
 			
 			using (Graphics graphics = this.CreateGraphics())
 			{

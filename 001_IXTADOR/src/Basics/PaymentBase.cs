@@ -358,11 +358,10 @@ namespace IXTADOR.Basics
 			{
 				txnId = long.Parse(reader.ReadString());
 			}
-			if(reader.Name == "pay-date" && reader.NodeType == XmlNodeType.Element)
+			if(reader.Name == "txn-date" && reader.NodeType == XmlNodeType.Element)
 			{
 				// Expects the "g" pattern of Global.DateTimeFormat, for example "24.06.2007
-				// 06:24:30". WriteXml writes this value under "txn-date", so a written date is not
-				// read back through this branch.
+				// 06:24:30".
 				payDate = DateTime.ParseExact(reader.ReadString(), "g", Global.DateTimeFormat);
 			}
 			if(reader.Name == "status-id" && reader.NodeType == XmlNodeType.Element)
@@ -467,9 +466,7 @@ namespace IXTADOR.Basics
 			writer.WriteEndElement();
 			writer.WriteStartElement("to");
 				writer.WriteStartElement("service-id");
-					// Writes the cached id field rather than the RecipientID property, so it is -1
-					// unless the id was set or read earlier.
-					writer.WriteString(recipientID.ToString());
+					writer.WriteString(RecipientID.ToString());
 				writer.WriteEndElement();
 				writer.WriteStartElement("amount");
 					// Writes the derived amount when none was read or set, which includes

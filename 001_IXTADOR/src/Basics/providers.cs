@@ -201,6 +201,7 @@ namespace IXTADOR.Basics
             // On any non-zero result the tree and field groups are left as they were, so a failed
             // load does not wipe earlier data.
             if (resCode != 0) return;
+            elems.Clear();
 
             // Providers are parsed before field groups because ParseFields replaces each
             // provider's placeholder group with the full one whose id matches.
@@ -547,14 +548,12 @@ namespace IXTADOR.Basics
                 if (id != int.MinValue)
                 {
                     FieldGroup flist = new FieldGroup(id);
-                    // These values are declared outside the field loop, so a field with a missing
-                    // attribute takes the value from the previous field.
-                    string fn = null, fm = null;
-                    int fl = int.MinValue;
-                    string ft = null;
                     foreach (XmlNode node in root.ChildNodes)
                         if (node.Name == "field")
                         {
+                            string fn = null, fm = null;
+                            int fl = int.MinValue;
+                            string ft = null;
                             XmlNode field = null;
                             field = node.Attributes.GetNamedItem("fn");
                             if (field != null)

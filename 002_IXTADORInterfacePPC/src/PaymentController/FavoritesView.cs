@@ -189,11 +189,11 @@ namespace IXTADOR.Interface.PPC.PaymentController
 					if (pe.ProtocolState == ProtocolState.OK &&
 						pe.ResultCode == 0)
 					{
-						ScreenManager.ShowMessageBox(pe.Message);
 						Global.Favorites = flist;
 						Storage.Save(Global.Favorites);
 						ok = true;
 					}
+					ScreenManager.ShowMessageBox(pe.Message);
 				});
 
 			// обновляем список
