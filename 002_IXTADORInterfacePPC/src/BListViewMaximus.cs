@@ -23,13 +23,14 @@ namespace IXTADOR.Interface.PPC
 			this.list.ItemActivate += this.list_ItemActivate;
 			this.Controls.Add(this.list);
 			this.Controls.Add(this.menu);
-			// The menu starts closed and opens only on item activation.
-			this.menu.Close();
 
 			Graphics g = this.CreateGraphics();
 			// The header is one and a half lines of plain text plus 3 pixels. For example, a text
 			// height of 14 gives 14 * 1.5 + 3 = 24.
 			this.headerHeight = (int)(g.MeasureString("Z", VisualStyle.PlainTextFont).Height * 1.5 + 3);
+			// The menu starts closed and opens only on item activation; closed once this control
+			// has its window, or Mono leaves the hidden menu's window outside it.
+			this.menu.Close();
 		}
 
 		#region вычисляемые свойстива

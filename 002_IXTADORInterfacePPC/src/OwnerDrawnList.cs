@@ -385,8 +385,8 @@ namespace IXTADOR.Interface.PPC
 			
 			prevSelection = selectedIndex;
 			// The tapped row comes from the tap height, so a tap below the last item gives an
-			// index past Count; PaintItem ignores it.
-			selectedIndex = vScroll.Value + e.Y / ItemHeight;
+			// index past Count; PaintItem ignores it. Value is -1 once the list was empty.
+			selectedIndex = Math.Max(vScroll.Value, 0) + e.Y / ItemHeight;
 			
 			using (Graphics graphics = this.CreateGraphics())
 			{

@@ -327,6 +327,7 @@ namespace IXTADOR.Interface.PPC
 
 			sb.Append("<input type=submit name='S' value='  Просмотреть  '>");
 			sb.Append("</body></html>");
+			notifyNewBill.Text = sb.ToString();
 			notifyNewBill.Visible = true;
 		}
 
