@@ -77,10 +77,9 @@ namespace IXTADOR.Tests
 
 		void Tap(OwnerDrawnList c, int row)
 		{
-			MouseEventArgs m = new MouseEventArgs(MouseButtons.Left, 1, 5, row * c.ItemHeight + 2, 0);
-			Assert.True(run.Do(() => c.Visible && c.ClientRectangle.Contains(m.Location) && c.PointToScreen(m.Location) == c.Parent.PointToScreen(c.Location + (Size)m.Location)), "nothing to tap there");
-			run.Call(c, "OnMouseDown", m);
-			run.Call(c, "OnMouseUp", m);
+			Point m = new Point(10, row * c.ItemHeight + 2);
+			Assert.True(run.Do(() => c.Visible && c.ClientRectangle.Contains(m) && c.PointToScreen(m) == c.Parent.PointToScreen(c.Location + (Size)m)), "nothing to tap there");
+			run.Tap(c, m.Y);
 		}
 
 		[Fact]

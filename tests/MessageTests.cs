@@ -74,17 +74,10 @@ namespace IXTADOR.Tests
 		void Tap(UserMessagesView view, int row, string item)
 		{
 			BListViewMaximus c = Contents(view);
-			Tap(c.ListView, row * c.ListView.ItemHeight + 2);
+			run.Tap(c.ListView, row * c.ListView.ItemHeight + 2);
 			// the menu's window is shown where its parent places it (on screen, over the list)
 			Assert.Equal(run.Do(() => c.PointToScreen(c.Menu.Location)), run.Do(() => c.Menu.PointToScreen(Point.Empty)));
-			Tap(c.Menu, run.Do(() => c.Menu.BaseItems.Cast<BMenuItem>().ToList().FindIndex(i => i.Text == item)) * c.Menu.ItemHeight + 2);
-		}
-
-		void Tap(Control list, int y)
-		{
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 20, y, 0);
-			run.Call(list, "OnMouseDown", e);
-			run.Call(list, "OnMouseUp", e);
+			run.Tap(c.Menu, run.Do(() => c.Menu.BaseItems.Cast<BMenuItem>().ToList().FindIndex(i => i.Text == item)) * c.Menu.ItemHeight + 2);
 		}
 
 		List<UserMessage> Shown(UserMessagesView view)

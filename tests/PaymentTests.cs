@@ -37,17 +37,10 @@ namespace IXTADOR.Tests
 			run.Press(ProgramRun.Get<ArrangementControl>(screen, "buttons").Controls[0]);
 		}
 
-		void Tap(Control c, int y)
-		{
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 10, y, 0);
-			run.Call(c, "OnMouseDown", e);
-			run.Call(c, "OnMouseUp", e);
-		}
-
 		/// <summary>Taps the favourite, then the item of its menu (0 pay, 1 edit, 2 delete)</summary>
 		void Choose(FavoritesView view, int item)
 		{
-			Tap(ProgramRun.Get<BListView>(view, "list"), 5);
+			run.Tap(ProgramRun.Get<BListView>(view, "list"), 5);
 			BPopupMenu menu = ProgramRun.Get<BPopupMenu>(view, "menu");
 			Assert.True(run.Do(() => menu.Visible));
 			run.Do(() => ((BMenuItem)menu.BaseItems[item]).PerformClick());
@@ -175,7 +168,7 @@ namespace IXTADOR.Tests
 			run.Do(() => ProgramRun.Get<TextBox>(searcher, "tbInput").Text = "опер");
 			BListView list = ProgramRun.Get<BListView>(searcher, "list");
 			Assert.Equal(2, run.Do(() => list.BaseItems.Count));
-			Tap(list, list.ItemHeight + 5);
+			run.Tap(list, list.ItemHeight + 5);
 			FavoriteEditor editor = Assert.IsType<FavoriteEditor>(run.Current);
 			Assert.Equal(202, editor.EditedPayment.Recipient.id);
 		}

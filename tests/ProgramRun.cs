@@ -109,6 +109,14 @@ namespace IXTADOR.Tests
 			Call(control, "OnClick", EventArgs.Empty);
 		}
 
+		/// <summary>Taps a control at the height y, as a stylus does</summary>
+		public void Tap(Control control, int y)
+		{
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 10, y, 0);
+			Call(control, "OnMouseDown", e);
+			Call(control, "OnMouseUp", e);
+		}
+
 		public static T Get<T>(object target, string field)
 		{
 			for (Type t = target.GetType(); t != null; t = t.BaseType)
