@@ -61,7 +61,7 @@ namespace IXTADOR.Tests
 			Assert.Equal("CumutatorSuccessView", run.Current.GetType().Name);
 			PressButton(run.Current);
 			Assert.IsType<MainScreen>(run.Current);
-			Assert.Equal("Баланс: 95.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 95.00 р.", run.BalanceShown);
 		}
 	}
 }

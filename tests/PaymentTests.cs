@@ -93,13 +93,19 @@ namespace IXTADOR.Tests
 			Assert.Equal(saved.payDate, restarted.GetByIndex(0).payDate);
 		}
 
+		/// <summary>A new favourite of the provider, chosen for payment from the list</summary>
+		FavoritePayView PayNewFavorite(int prv)
+		{
+			FavoritesView view = Open();
+			Add(view, prv, "9031112233");
+			Choose(view, 0);
+			return Assert.IsType<FavoritePayView>(run.Current);
+		}
+
 		[Fact]
 		public void FavoritePaidWithCommissionLowersTheBalance()
 		{
-			FavoritesView view = Open();
-			Add(view, 202, "9031112233");
-			Choose(view, 0);
-			FavoritePayView pay = Assert.IsType<FavoritePayView>(run.Current);
+			FavoritePayView pay = PayNewFavorite(202);
 			run.Do(() => ProgramRun.Get<MoneyEditor>(pay, "moneyEditor").Value = new Money(50, 0));
 			Button(pay);
 			SubmitPayment submit = Assert.IsType<SubmitPayment>(run.Current);
@@ -107,16 +113,13 @@ namespace IXTADOR.Tests
 			SuccessPayment success = Assert.IsType<SuccessPayment>(run.Current);
 			run.Press(ProgramRun.Get<AlphaImageControl>(success, "buttonBack"));
 			Assert.IsType<MainScreen>(run.Current);
-			Assert.Equal("Баланс: 49.25 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 49.25 р.", run.BalanceShown);
 		}
 
 		[Fact]
 		public void AmountOfNothingIsRefusedAndOneAboveTheBalanceEndsWithTheServersMessage()
 		{
-			FavoritesView view = Open();
-			Add(view, 201, "9031112233");
-			Choose(view, 0);
-			FavoritePayView pay = Assert.IsType<FavoritePayView>(run.Current);
+			FavoritePayView pay = PayNewFavorite(201);
 			Button(pay);
 			Assert.Equal("Укажите сумму.", run.LastMessage);
 			run.Do(() => ProgramRun.Get<MoneyEditor>(pay, "moneyEditor").Value = new Money(150, 0));

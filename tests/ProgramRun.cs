@@ -90,6 +90,12 @@ namespace IXTADOR.Tests
 			get { return Do(() => ScreenManager.CurrentScreen); }
 		}
 
+		/// <summary>The balance item of the current screen's menu, as the main screen shows it</summary>
+		public string BalanceShown
+		{
+			get { return Do(() => ScreenManager.CurrentScreen.Menu.MenuItems[2].Text); }
+		}
+
 		public string LastMessage
 		{
 			get { lock (Messages) return Messages.Count == 0 ? null : Messages[Messages.Count - 1]; }

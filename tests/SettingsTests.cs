@@ -45,7 +45,7 @@ namespace IXTADOR.Tests
 			run.Call(auth, "OnAccept", null, EventArgs.Empty);
 			run.Do(() => Global.User.Balance = new Money());
 			run.Menu("Баланс");
-			Assert.Equal("Баланс: 100.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 100.00 р.", run.BalanceShown);
 			run.Do(() => Global.User.Login = "");
 			Storage.Load(Global.User);
 			Assert.Equal(first[0], Global.User.Login);

@@ -39,7 +39,7 @@ namespace IXTADOR.Tests
 			string[] user = run.SignUp();
 			Assert.Equal(User.Status.Registred, Global.User.State);
 			Assert.Equal(user[1], Global.User.Password);
-			Assert.Equal("Баланс: 100.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 100.00 р.", run.BalanceShown);
 		}
 
 		[Fact]
@@ -66,9 +66,9 @@ namespace IXTADOR.Tests
 		{
 			string[] user = run.SignUp();
 			run.Do(() => Global.User.Balance = new Money());
-			Assert.Equal("Баланс: 0.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 0.00 р.", run.BalanceShown);
 			run.Menu("Баланс");
-			Assert.Equal("Баланс: 100.00 р.", run.Do(() => run.Current.Menu.MenuItems[2].Text));
+			Assert.Equal("Баланс: 100.00 р.", run.BalanceShown);
 
 			run.Call(run.Form, "mwForm_Closing", null, new System.ComponentModel.CancelEventArgs());
 			run.Do(() => Global.User.Login = "");
