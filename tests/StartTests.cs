@@ -34,6 +34,16 @@ namespace IXTADOR.Tests
 		}
 
 		[Fact]
+		public void PhoneFieldFocusedOnShowTakesTheFirstDigitTyped()
+		{
+			LoginScreen login = run.Do(() => new LoginScreen());
+			run.Do(() => ScreenManager.GoForward(login));
+			MaskedEdit phone = ProgramRun.Get<MaskedEdit>(login, "mskLogin");
+			run.Call(phone, "OnKeyPress", new KeyPressEventArgs('9'));
+			Assert.StartsWith("(9", run.Do(() => phone.Text));
+		}
+
+		[Fact]
 		public void NewNumberRegistersAndItsPasswordLeadsToTheMainScreen()
 		{
 			string[] user = run.SignUp();

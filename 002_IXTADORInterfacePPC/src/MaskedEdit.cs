@@ -670,6 +670,9 @@ namespace IXTADOR.Interface.PPC
                     }
                     int curStart = base.SelectionStart;
                     int curLength = base.SelectionLength;
+                    // Focused from code, the caret stands on a slot with nothing selected
+                    if (curLength < 1)
+                        curLength = 1;
                     // Backspace blanks the slot before the caret. On the last position a filled
                     // slot is cleared in place, and an empty one is cleared at the slot before it.
                     if (e.KeyChar == '\b') 

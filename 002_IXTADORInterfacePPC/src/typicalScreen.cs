@@ -93,6 +93,8 @@ namespace IXTADOR.Interface.PPC
             Controls.Add(Contents);
             // задаём ему фоновый цвет
             Contents.BackColor = VisualStyle.ContentsBackgroundColor;
+            // и цвет текста, иначе надписи берут цвет формы
+            Contents.ForeColor = VisualStyle.PlainTextForeColor;
 
             // если есть нижние кнопки - добавляем её
             if (Buttons != null)
@@ -116,6 +118,12 @@ namespace IXTADOR.Interface.PPC
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
+            // Under Mono the drawing surface keeps the size it was made with, and a hidden screen is
+            // resized before its window: make it anew for each paint
+            gex.Dispose();
+            graph.Dispose();
+            graph = CreateGraphics();
+            gex = GraphicsEx.FromControl(this);
             // отступ прямоугольника
             int hOffset = 1;
             // One-pixel inset, so the header and the rounded frame stay inside the client edges.
