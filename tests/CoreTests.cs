@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Xml;
 using IXTADOR.Basics;
 using IXTADOR.Core;
 using IXTADOR.Net;
@@ -74,6 +76,88 @@ namespace IXTADOR.Tests
 			Assert.Equal("1030.00", Money.Parse("1000").ComissionUp(2, new Money(), new Money(30, 0)).ToString());
 			Assert.Equal("0.00", new Money().ComissionUp(2, new Money(), new Money(30, 0)).ToString());
 			Assert.Throws<ArgumentException>(() => Money.Parse(""));
+		}
+
+		[Fact]
+		public void NegativeMoneyKeepsItsFraction()
+		{
+			Assert.Equal("-12.50", Money.Parse("-12.50").ToString());
+			Assert.Equal("-0.50", Money.Parse("-0.50").ToString());
+			Money m = new Money();
+			m.Value = -12.5f;
+			Assert.Equal("-12.50", m.Clone().ToString());
+		}
+
+		[Fact]
+		public void GzipInflatesCodeLengthsRunningOnIntoTheDistances()
+		{
+			// a dynamic block: "a" ten times; one repeat of zero lengths covers the last literal
+			// length and both distance lengths
+			byte[] gz = { 0x1f, 0x8b, 0x08, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x03, 0x0d, 0xc1, 0xa1, 0x00, 0x00, 0x00, 0x00,
+				0x00, 0x20, 0xd6, 0xfc, 0x25, 0x1a, 0x00, 0x04, 0xf0, 0xcd, 0x11, 0x4c, 0x0a, 0x00, 0x00, 0x00 };
+			Assert.Equal("aaaaaaaaaa", Encoding.ASCII.GetString(GZIP.Inflate(gz)));
+		}
+
+		static string Xml(Action<XmlWriter> write)
+		{
+			StringWriter sw = new StringWriter();
+			XmlWriterSettings settings = new XmlWriterSettings();
+			settings.OmitXmlDeclaration = true;
+			using (XmlWriter w = XmlWriter.Create(sw, settings))
+				write(w);
+			return sw.ToString();
+		}
+
+		static string Extras(FieldGroup group)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<r>" + group.ToProtocolXml() + "</r>");
+			return doc.DocumentElement.InnerText;
+		}
+
+		[Fact]
+		public void FieldGroupWritesItsExtrasAsXmlAndReadsBackAnEmptyGroup()
+		{
+			FieldGroup group = new FieldGroup(10);
+			FieldItem field = new FieldItem();
+			field.name = "fio";
+			field.value = "Tom & <Jerry>";
+			group.Add(field);
+			// no account field in the group
+			Assert.Equal("Tom & <Jerry>", Extras(group));
+			group.Account.value = "123";
+			Assert.Equal("Tom & <Jerry>", Extras(group));
+
+			string empty = Xml(new FieldGroup(10).WriteXml);
+			FieldGroup read = new FieldGroup();
+			Thread reading = new Thread(() =>
+			{
+				XmlReader reader = XmlReader.Create(new StringReader(empty));
+				reader.MoveToContent();
+				read.ReadXml(reader);
+			});
+			reading.IsBackground = true;
+			reading.Start();
+			Assert.True(reading.Join(5000), "reading " + empty + " does not end");
+			Assert.Equal(10, read.id);
+			Assert.Equal(0, read.Count);
+		}
+
+		[Fact]
+		public void FavoriteIsWrittenAndReadThroughThePaymentType()
+		{
+			FavoritePayment fav = new FavoritePayment();
+			fav.LocalId = 5;
+			fav.Title = "Дача";
+			PaymentBase written = fav;
+			string xml = Xml(written.WriteXml);
+
+			PaymentBase read = new FavoritePayment();
+			XmlReader reader = XmlReader.Create(new StringReader(xml));
+			while (reader.Read())
+				read.ReadXml(reader);
+			Assert.Equal(5, read.LocalId);
+			Assert.Equal("Дача", read.Title);
 		}
 	}
 }

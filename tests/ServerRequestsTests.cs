@@ -151,6 +151,28 @@ namespace IXTADOR.Tests
 		}
 
 		[Fact]
+		public void TwoPaymentsInOneListAreBothPaid()
+		{
+			SignIn();
+			LoadProviders();
+			PaymentList list = new PaymentList();
+			Payment[] pays = { new Payment(null, Global.Providers[201]), new Payment(null, Global.Providers[201]) };
+			foreach (Payment pay in pays)
+			{
+				pay.Fields.Account.value = "9161234567";
+				pay.FromAmount = pay.ToAmount = Money.Parse("10.00");
+				pay.GenerateTxn();
+				list.Add(pay);
+			}
+			pays[1].TransactionId++;
+			list.Pay(Progress, Keep);
+			Assert.Equal(0, last.ResultCode);
+			Assert.Equal(PaymentState.Payed, pays[0].State);
+			Assert.Equal(PaymentState.Payed, pays[1].State);
+			Assert.Equal("80.00", Global.User.Balance.ToString());
+		}
+
+		[Fact]
 		public void FavouritesAreSavedReadAtSignInAndRemoved()
 		{
 			SignIn();
@@ -237,6 +259,9 @@ namespace IXTADOR.Tests
 			outbox.Add(sent);
 			new UserMessages().AddMessageToServer(Progress, Keep, outbox);
 			Assert.Equal(0, sent.statusId);
+			Assert.Equal("Пиcьмо отправлено!", last.Message.text);
+			outbox.AddMessageToServer(Progress, Keep, new UserMessages());
+			Assert.Equal(0, last.ResultCode);
 
 			As(b);
 			Global.User.GetBalanceFromServer(Progress, Keep);

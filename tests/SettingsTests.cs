@@ -157,7 +157,9 @@ namespace IXTADOR.Tests
 			Directory.CreateDirectory(dir);
 			CompilerParameters options = new CompilerParameters(new[] { typeof(IPlugin).Assembly.Location }, Path.Combine(dir, "TestPlugin.dll"));
 			CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options,
-				"public class TestPlugin : IXTADOR.Core.IPlugin { public void Start() { System.AppDomain.CurrentDomain.SetData(\"plugin\", \"started\"); }" +
+				"public interface ISubPlugin : IXTADOR.Core.IPlugin {}" +
+				" public abstract class PluginBase : ISubPlugin { public abstract void Start(); public void Stop() {} public string Name { get { return \"base\"; } } }" +
+				" public class TestPlugin : IXTADOR.Core.IPlugin { public void Start() { System.AppDomain.CurrentDomain.SetData(\"plugin\", \"started\"); }" +
 				" public void Stop() {} public string Name { get { return \"test\"; } } }");
 			Assert.False(built.Errors.HasErrors);
 			try

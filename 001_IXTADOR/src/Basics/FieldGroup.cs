@@ -111,12 +111,12 @@ namespace IXTADOR.Basics
 			System.Text.StringBuilder resElem = new System.Text.StringBuilder();
 			foreach (FieldItem fi in this)
 			{
-				if (fi != this.Account)
+				if (fi != this["account"])
 				{
 					resElem.Append("<extra name=\"");
-					resElem.Append(fi.name);
+					resElem.Append(System.Security.SecurityElement.Escape(fi.name));
 					resElem.Append("\">");
-					resElem.Append(fi.value);
+					resElem.Append(System.Security.SecurityElement.Escape(fi.value));
 					resElem.Append("</extra>");
 				}
 			}
@@ -176,6 +176,7 @@ namespace IXTADOR.Basics
 			if (reader.Name == "prvfgrp" && reader.NodeType == XmlNodeType.Element)
 			{
 				id					= int.Parse(reader.GetAttribute("id"));
+				if (reader.IsEmptyElement) return;
 				while (!(reader.Name == "prvfgrp" && reader.NodeType == XmlNodeType.EndElement))
 				{
 					if (reader.Name == "field" && reader.NodeType == XmlNodeType.Element)

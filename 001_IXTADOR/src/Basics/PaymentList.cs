@@ -86,26 +86,29 @@ namespace IXTADOR.Basics
 				case RequestType.PayWithPassword:
 				case RequestType.PayWithPin:
 					Money amount = new Money(0, 0);
-					Payment pay = (Payment)elems[0];
-					amount.Value = pay.ToAmount.Value;
+					foreach (Payment p in elems)
+						amount.Value += p.ToAmount.Value;
 					sb.Append("<auth count=\"" + Count.ToString() + "\" to-amount=\"" + amount.ToString() + "\">");
-					sb.Append("<payment>");
-					sb.Append("<transaction-number>" + pay.TransactionId + "</transaction-number>");
-					sb.Append("<from>");
-					sb.Append("<amount>" + pay.FromAmount.ToString() + "</amount>");
-					sb.Append("<service-id>" + pay.Sender.id.ToString() + "</service-id>");
-					sb.Append("</from>");
-					sb.Append("<to>");
-					sb.Append("<amount>" + pay.ToAmount.ToString() + "</amount>");
-					sb.Append("<service-id>" + pay.Recipient.id.ToString() + "</service-id>");
-					sb.Append("<account-number>" + System.Security.SecurityElement.Escape(pay.Fields.Account.value) + "</account-number>");
-					sb.Append("</to>");
-					foreach (FieldItem fi in pay.Fields)
-						if (fi != pay.Fields.Account)
-							sb.Append(  " <extra name=\"" + System.Security.SecurityElement.Escape(fi.name) + "\">" + System.Security.SecurityElement.Escape(fi.value) + "</extra>");
+					foreach (Payment pay in elems)
+					{
+						sb.Append("<payment>");
+						sb.Append("<transaction-number>" + pay.TransactionId + "</transaction-number>");
+						sb.Append("<from>");
+						sb.Append("<amount>" + pay.FromAmount.ToString() + "</amount>");
+						sb.Append("<service-id>" + pay.Sender.id.ToString() + "</service-id>");
+						sb.Append("</from>");
+						sb.Append("<to>");
+						sb.Append("<amount>" + pay.ToAmount.ToString() + "</amount>");
+						sb.Append("<service-id>" + pay.Recipient.id.ToString() + "</service-id>");
+						sb.Append("<account-number>" + System.Security.SecurityElement.Escape(pay.Fields.Account.value) + "</account-number>");
+						sb.Append("</to>");
+						foreach (FieldItem fi in pay.Fields)
+							if (fi != pay.Fields.Account)
+								sb.Append(  " <extra name=\"" + System.Security.SecurityElement.Escape(fi.name) + "\">" + System.Security.SecurityElement.Escape(fi.value) + "</extra>");
 
-					sb.Append("<extra name=\"comment\">" + System.Security.SecurityElement.Escape(pay.Comment) + "</extra>");
-					sb.Append("</payment>");
+						sb.Append("<extra name=\"comment\">" + System.Security.SecurityElement.Escape(pay.Comment) + "</extra>");
+						sb.Append("</payment>");
+					}
 					sb.Append("</auth>");
 					break;
 				case RequestType.GetReports:

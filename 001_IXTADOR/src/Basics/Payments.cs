@@ -75,7 +75,7 @@ namespace IXTADOR.Basics
 		{
 		}
 	
-		public void WriteXml(XmlWriter writer)
+		override public void WriteXml(XmlWriter writer)
 		{
 			// Order inside Favorite is id, title, then the Payment element.
 			writer.WriteStartElement("Favorite");
@@ -93,7 +93,7 @@ namespace IXTADOR.Basics
 			writer.WriteEndElement();
 		}
 
-		public void ReadXml(XmlReader reader)
+		override public void ReadXml(XmlReader reader)
 		{
 			if (reader.Name == "id" && reader.NodeType == XmlNodeType.Element)
 			{

@@ -244,10 +244,9 @@ namespace IXTADOR.Basics {
 			if(args.ProtocolState == ProtocolState.OK && args.ResultCode == 0) {
 				this.ReadResponse(args.Response);
 
-				// Count is this instance's own list, not the messages sent, so for Add the dialog
-				// appears only if this object already holds items; the status shown is that of the
-				// first message sent.
-				if(this.reqType == RequestType.Add && this.Count > 0) {
+				// For Add the dialog appears if any message was sent; the status shown is that of
+				// the first message sent.
+				if(this.reqType == RequestType.Add && this.messages.Count > 0) {
 					UserMessage msg = (UserMessage)this.messages.List[0];
 					
 					if(msg.statusId == 0)

@@ -643,10 +643,8 @@ namespace IXTADOR.Basics
             }
             else if (reqType == RequestType.GetContactBanks)
             {
-                // The level and filter are added to the XML without escaping, so markup characters
-                // in them will change the request.
-                req.Append("<extra name=\"level\">").Append(bankLevel).Append("</extra>");
-                req.Append("<extra name=\"filter\">").Append(bankFilter).Append("</extra>");
+                req.Append("<extra name=\"level\">").Append(System.Security.SecurityElement.Escape(bankLevel)).Append("</extra>");
+                req.Append("<extra name=\"filter\">").Append(System.Security.SecurityElement.Escape(bankFilter)).Append("</extra>");
             }
             req.Append("</request>");
             return req;

@@ -206,17 +206,21 @@ namespace IXTADOR.Core
 		public static void Log(string note)
 		{
 			string text = note + "\r\n";
+			FileStream fstreal = null;
 			try
 			{
-				FileStream fstreal = new FileStream(AppPath+"\\log.txt", FileMode.Append, FileAccess.Write);
+				fstreal = new FileStream(AppPath+"\\log.txt", FileMode.Append, FileAccess.Write);
 				// The UTF-16 text is converted to code page 1251 bytes before it is appended to
 				// log.txt in the application folder.
 				byte[] buf = Encoding.Convert(Encoding.Unicode, Encoding.GetEncoding(1251), Encoding.Unicode.GetBytes(text));
 				fstreal.Write(buf, 0, buf.Length);
-				fstreal.Close();
 			}
 			catch
 			{
+			}
+			finally
+			{
+				if (fstreal != null) try { fstreal.Close(); } catch {}
 			}
 		}
 		

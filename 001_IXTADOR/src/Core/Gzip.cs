@@ -177,11 +177,15 @@ namespace IXTADOR.Core
 
             int[] length_tree = createHuffmanTree(lengthbits, MAX_CODE_LENGTHS);
 
-            byte[] bits = decodeCodeLengths(length_tree, literal_count);
+            byte[] all_bits = decodeCodeLengths(length_tree, literal_count + distance_count);
+
+            byte[] bits = new byte[literal_count];
+            Array.Copy(all_bits, bits, literal_count);
 
             int[] literal_tree = createHuffmanTree(bits, literal_count - 1);
 
-            bits = decodeCodeLengths(length_tree, distance_count);
+            bits = new byte[distance_count];
+            Array.Copy(all_bits, literal_count, bits, 0, distance_count);
 
             int[] distance_tree = createHuffmanTree(bits, distance_count - 1);
 

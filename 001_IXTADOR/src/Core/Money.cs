@@ -41,6 +41,7 @@ namespace IXTADOR.Core
                 string[] array = s.Split(DELIM);
                 p1 = int.Parse(array[0]);
                 p2 = int.Parse(array[1]);
+                if (array[0].StartsWith("-")) p2 = -p2;
             }
             else p1 = int.Parse(s);
             return new Money(p1, p2);

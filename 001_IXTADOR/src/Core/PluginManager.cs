@@ -51,7 +51,7 @@ namespace IXTADOR.Core
                             Type[] interfaces = t.GetInterfaces();
                             foreach (Type i in interfaces)
                             {
-                                if (i == typeof(IPlugin))
+                                if (i == typeof(IPlugin) && !t.IsAbstract)
                                 {
                                     // CreateInstance needs a public parameterless constructor; if
                                     // it throws, the remaining types in this assembly are skipped,

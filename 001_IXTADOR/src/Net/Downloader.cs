@@ -139,7 +139,7 @@ namespace IXTADOR.Net
 					CloseConnection();
 				}
 			}
-			catch(WebException we)
+			catch(Exception we)
 			{
 				Global.Log(this, we, "Ошибка при загрузке ReadCallback");
 				exception = we;

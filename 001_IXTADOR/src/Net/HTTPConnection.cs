@@ -506,6 +506,7 @@ namespace IXTADOR.Net
                         Close();
                         isSuccess = false;
                         isWorking = false;
+                        return;
                     }
                 }
                 else

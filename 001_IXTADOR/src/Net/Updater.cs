@@ -114,8 +114,10 @@ namespace IXTADOR.Net
                         args.Message = new DialogMessage(ERR_MSG_PARSE_ERROR, ERR_MSG, DialogMessage.IconType.Exclamation);
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    res = e;
+                    args.Message = new DialogMessage(ERR_MSG_PARSE_ERROR, ERR_MSG, DialogMessage.IconType.Exclamation);
                 }
             }
             else if (!args.IsCancel)
@@ -134,7 +136,7 @@ namespace IXTADOR.Net
             {
                 args.Message = null;
             }
-            handler(this, new UpdateResultEventArgs(args.IsCancel, args.Exception, vInfo, args.Message));
+            handler(this, new UpdateResultEventArgs(args.IsCancel, args.Exception != null ? args.Exception : res, vInfo, args.Message));
         }
 
         public virtual void DownloadDistrib(ProgressDelegate progress, NetworkHandler handler)
