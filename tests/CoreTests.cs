@@ -140,7 +140,7 @@ namespace IXTADOR.Tests
 			reading.Start();
 			Assert.True(reading.Join(5000), "reading " + empty + " does not end");
 			Assert.Equal(10, read.id);
-			Assert.Equal(0, read.Count);
+			Assert.Empty(read);
 		}
 
 		[Fact]

@@ -259,6 +259,7 @@ namespace IXTADOR.Tests
 			outbox.Add(sent);
 			new UserMessages().AddMessageToServer(Progress, Keep, outbox);
 			Assert.Equal(0, sent.statusId);
+			Assert.NotNull(last.Message);
 			Assert.Equal("Пиcьмо отправлено!", last.Message.text);
 			outbox.AddMessageToServer(Progress, Keep, new UserMessages());
 			Assert.Equal(0, last.ResultCode);
