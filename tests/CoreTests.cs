@@ -159,5 +159,26 @@ namespace IXTADOR.Tests
 			Assert.Equal(5, read.LocalId);
 			Assert.Equal("Дача", read.Title);
 		}
+
+		[Fact]
+		public void PaymentHistoryIsReadBackAsWritten()
+		{
+			Payment pay = new Payment();
+			pay.TransactionId = 123456;
+			pay.payDate = new DateTime(2026, 1, 31, 12, 34, 0);
+			pay.FromAmount = Money.Parse("10.00");
+			PaymentList history = new PaymentList();
+			history.Add(pay);
+			string xml = Xml(history.WriteXml);
+
+			PaymentList read = new PaymentList();
+			XmlReader reader = XmlReader.Create(new StringReader(xml));
+			reader.MoveToContent();
+			read.ReadXml(reader);
+			Payment got = (Payment)Assert.Single(read);
+			Assert.Equal(123456, got.TransactionId);
+			Assert.Equal(pay.payDate, got.payDate);
+			Assert.Equal("10.00", got.FromAmount.ToString());
+		}
 	}
 }

@@ -23,14 +23,17 @@ namespace IXTADOR.Basics
 
 		override public void ReadXml(XmlReader reader)
 		{
-		    // Does nothing unless the reader sits on a Payment start element; every node up to the
-		    // matching end element goes to the base reader.
+		    // On a Payment start element every node up to the matching end element goes to the
+		    // base reader; any other node is one of them, handed over by a caller that reads the
+		    // Payment element itself.
 		    if (reader.Name == "Payment" && reader.NodeType == XmlNodeType.Element)
 		        while (reader.Read())
 					if (reader.Name == "Payment" && reader.NodeType == XmlNodeType.EndElement)
 						break;
 					else
 						base.ReadXml(reader);
+		    else
+		        base.ReadXml(reader);
 		}
 		
 		override public void WriteXml(XmlWriter writer)
