@@ -297,7 +297,7 @@ namespace IXTADOR.Core
             get
             {
                 System.Drawing.Rectangle r = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-                return (r.Height == 640 && r.Width == 480) || (r.Height == 480 && r.Width == 640);
+                return (r.Height == 640 && System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width == 480);
             }
         }
 
