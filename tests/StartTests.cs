@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IXTADOR.Basics;
@@ -85,6 +87,76 @@ namespace IXTADOR.Tests
 			Global.LoadSettings();
 			Assert.Equal(user[0], Global.User.Login);
 			Assert.IsType<MainScreen>(run.Do(() => typeof(mwForm).GetProperty("FirstForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Form)));
+		}
+
+		/// <summary>A paint of the control and the paint that its own Refresh leads to</summary>
+		Bitmap Shot(Control control)
+		{
+			return run.Do(delegate
+			{
+				Bitmap b = new Bitmap(control.Width, control.Height);
+				control.DrawToBitmap(b, new Rectangle(0, 0, b.Width, b.Height));
+				control.DrawToBitmap(b, new Rectangle(0, 0, b.Width, b.Height));
+				return b;
+			});
+		}
+
+		ArrangementControl Strip(int width, params AlphaImageControl[] buttons)
+		{
+			return run.Do(delegate
+			{
+				ArrangementControl strip = new ArrangementControl();
+				strip.Controls.AddRange(buttons);
+				strip.Size = new Size(width, 60);
+				return strip;
+			});
+		}
+
+		[Fact]
+		public void ButtonStripCentresALoneLastButtonAndRedrawsWithNewColours()
+		{
+			Func<AlphaImageControl> ok = () => run.Do(() => new AlphaImageControl("ok_actv.png", "ok_psv.png"));
+			ArrangementControl three = Strip(360, ok(), ok(), ok());
+			Assert.Equal(new[] { 1, 121, 241 }, run.Do(() => three.Controls.Cast<Control>().Select(c => c.Left).ToArray()));
+			ArrangementControl two = Strip(240, ok(), ok(), ok());
+			Assert.Equal(new[] { 1, 121, 61 }, run.Do(() => two.Controls.Cast<Control>().Select(c => c.Left).ToArray()));
+
+			Shot(two);
+			run.Do(delegate
+			{
+				two.TopColor = Color.Red;
+				two.BottomColor = Color.Red;
+			});
+			Assert.Equal(Color.Red.ToArgb(), Shot(two).GetPixel(100, 5).ToArgb());
+		}
+
+		[Fact]
+		public void ImageButtonShowsAnImageSetLaterAndKeepsItPressedWithoutAPressedImage()
+		{
+			AlphaImageControl later = run.Do(() => new AlphaImageControl());
+			run.Do(() => later.ImageNormal = new AlphaImage("ok_actv.png"));
+			AlphaImageControl noPressed = run.Do(() => new AlphaImageControl("ok_actv.png", "none_psv.png"));
+			foreach (AlphaImageControl button in new[] { later, noPressed })
+			{
+				ArrangementControl strip = Strip(240, button);
+				run.Do(() => button.Down());
+				Color shown = Shot(strip).GetPixel(run.Do(() => button.Left) + 24, run.Do(() => button.Top) + 24);
+				Assert.Equal(Color.FromArgb(250, 170, 50).ToArgb(), shown.ToArgb());
+			}
+		}
+
+		[Fact]
+		public void SimpleButtonShowsItsParentsBackgroundBesideItsImage()
+		{
+			SimpleButton button = run.Do(delegate
+			{
+				Control parent = new Control();
+				parent.BackColor = Color.White;
+				SimpleButton b = new SimpleButton("ok_actv.png", "ok_psv.png");
+				parent.Controls.Add(b);
+				return b;
+			});
+			Assert.Equal(Color.White.ToArgb(), Shot(button).GetPixel(100, 60).ToArgb());
 		}
 	}
 }

@@ -183,6 +183,7 @@ namespace IXTADOR.Interface.PPC
             set
             {
                 this._imageNormal = value;
+                this._imageCurrent = value;
                 // A null value throws here, for example when a resource or file is not found.
                 this.Size = this._imageNormal.Size;
 
@@ -264,9 +265,9 @@ namespace IXTADOR.Interface.PPC
         /// </summary>
         public void Down()
         {
-            // With no pressed image this sets the current image to null, and Draw then shows
-            // nothing.
-            this._imageCurrent = this._imagePressed;
+            // With no pressed image the normal one stays shown.
+            if (this._imagePressed != null)
+                this._imageCurrent = this._imagePressed;
         }
     }
 }

@@ -84,11 +84,11 @@ namespace IXTADOR.Interface.PPC
             {
                 for (int i = 0; i < itemsCount; i++)
                 {
-                    // An odd count above one in a multi-column grid shifts the last button right
-                    // by a quarter of the width. With 2 columns and width 240 it lands at 60 + 1 =
-                    // 61, which is (240 - 118) / 2, the exact centre.
-                    if (itemsCount % 2 != 0 && i == itemsCount - 1 && itemsCount != 1 && !oneColumn)
-                        offsetX = ClientRectangle.Width / 4;
+                    // A last button alone in its row of a multi-column grid is shifted right by
+                    // half of the cells left empty. With 2 columns and width 240 it lands at 60 + 1
+                    // = 61, which is (240 - 118) / 2, the exact centre.
+                    if (columns > 1 && itemsCount % columns == 1 && i == itemsCount - 1)
+                        offsetX = (columns - 1) * (pilotSize.Width + hGap) / 2;
 
                     this.Controls[i].Location = new Point(offsetX + hGap / 2 + index * (pilotSize.Width + hGap), offsetY + vGap / 2 + row * (pilotSize.Height + vGap));
 
@@ -165,6 +165,7 @@ namespace IXTADOR.Interface.PPC
             GradientFill.Fill(gr, ClientRectangle, topColor, bottomColor, GradientFill.FillDirection.TopToBottom);
             foreach (AlphaImageControl child in Controls)
                 child.Draw(gr);
+            gr.Dispose();
 
             Refresh();  
         }
@@ -271,6 +272,7 @@ namespace IXTADOR.Interface.PPC
                 {
                     topColor = value;
 
+                    needRedraw = true;
                     this.Refresh();
                 }
             }
@@ -291,6 +293,7 @@ namespace IXTADOR.Interface.PPC
                 if (bottomColor != value)
                 {
                     bottomColor = value;
+                    needRedraw = true;
                     this.Refresh();
                 }
             }

@@ -75,9 +75,8 @@ namespace IXTADOR.Interface.PPC
 			{
 				if (_maximum!=value)
 				{
-					// Unlike Minimum and Value, setting Maximum does not call Invalidate, so the
-					// bar redraws only on the next paint.
 					_maximum = value;
+					((Control)this).Invalidate();
 					if (this.MaximumChanged != null)
 					{
 						this.MaximumChanged(this, EventArgs.Empty);
@@ -131,8 +130,8 @@ namespace IXTADOR.Interface.PPC
 
 		#region ОСНОВНОЙ МЕТОД
 		/// <summary>
-		/// The fill width scales Value against the range (Maximum - Minimum) without subtracting
-		/// Minimum; for example, width 101, range 100 and Value 50 gives a fill 50 pixels wide.
+		/// The fill width scales Value - Minimum against the range (Maximum - Minimum); for example,
+		/// width 101, range 100 and Value 50 above Minimum gives a fill 50 pixels wide.
 		/// </summary>
 		protected override void OnPaint(PaintEventArgs e)
 		{
@@ -143,7 +142,8 @@ namespace IXTADOR.Interface.PPC
 			Rectangle r;
 			Rectangle area=ClientRectangle;
 			r = new Rectangle(area.X,ClientRectangle.Y,ClientRectangle.Width-1,ClientRectangle.Height-1);
-			g.DrawRectangle(new Pen(_borderColor),r);
+			using(Pen pen=new Pen(_borderColor))
+				g.DrawRectangle(pen,r);
 			int padw=1;
 			int padh=1;
 			// range between minimum and maximum
@@ -152,12 +152,13 @@ namespace IXTADOR.Interface.PPC
 			// below.
 			if(w<=0) return;
 			// position to draw to
-			int x2=((r.Width-padw) * _value/w);
+			int x2=((r.Width-padw) * (_value-_minimum)/w);
 
 			Rectangle Crect;
 			// draw the progress
 			Crect=new Rectangle(r.X+padw,r.Y+padh, x2, r.Height-padh);
-			g.FillRectangle(new SolidBrush(this.ForeColor),Crect);
+			using(SolidBrush brush=new SolidBrush(this.ForeColor))
+				g.FillRectangle(brush,Crect);
 		}
 		#endregion
 	}

@@ -54,7 +54,8 @@ namespace IXTADOR.Interface.PPC
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.DrawString(info, Font, new SolidBrush(ForeColor), this.ClientRectangle, format);
+            using (SolidBrush brush = new SolidBrush(ForeColor))
+                e.Graphics.DrawString(info, Font, brush, this.ClientRectangle, format);
             base.OnPaint(e);
         }
 

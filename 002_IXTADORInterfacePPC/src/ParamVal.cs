@@ -52,8 +52,18 @@ namespace IXTADOR.Interface.PPC {
 		protected override  void OnPaint(PaintEventArgs e) {
 			base.OnPaint (e);
 
-			e.Graphics.DrawString(param, bold,  new SolidBrush(VisualStyle.PlainTextForeColor), recParam, format);
-			e.Graphics.DrawString(val, this.Font, new SolidBrush(VisualStyle.PlainTextForeColor), valParam, format);
+			using(SolidBrush brush=new SolidBrush(VisualStyle.PlainTextForeColor)) {
+				e.Graphics.DrawString(param, bold,  brush, recParam, format);
+				e.Graphics.DrawString(val, this.Font, brush, valParam, format);
+			}
+		}
+
+		protected override void Dispose(bool disposing) {
+			if(disposing) {
+				bold.Dispose();
+				format.Dispose();
+			}
+			base.Dispose(disposing);
 		}
 
 		protected override  void OnResize(EventArgs e) {

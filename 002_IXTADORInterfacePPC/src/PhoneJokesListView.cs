@@ -19,14 +19,15 @@ namespace IXTADOR.Interface.PPC
 		{
 			get
 			{
-				// If the constructor throws, the error is swallowed and null is returned; the next
+				// If the constructor throws, its error is shown and null is returned; the next
 				// access tries again.
 				if (instance == null) {
 					Cursor.Current = Cursors.WaitCursor;
 					Cursor.Show();
 					try {
 						instance = new PhoneJokesListView();
-					} catch {
+					} catch (Exception ex) {
+						ScreenManager.ShowMessageBox(ex.Message);
 					} finally {
 						// Restores the cursor whether or not construction succeeded.
 						Cursor.Current = Cursors.Default;

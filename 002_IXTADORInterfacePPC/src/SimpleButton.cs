@@ -64,10 +64,13 @@ namespace IXTADOR.Interface.PPC
             gBuffer.DrawImage(this.image, this.ClientRectangle, 0, 0, this.ClientRectangle.Width, this.ClientRectangle.Height, GraphicsUnit.Pixel, iAttr);
 
             ////Отрисовываем кнопку
-            e.Graphics.Clear(transparent);
+            e.Graphics.Clear(this.BackColor);
             // The source rectangle is the client size taken from the image's top-left corner, so
             // with 120x70 bounds only the first 120x70 pixels of the image are drawn.
             e.Graphics.DrawImage(this.image, this.ClientRectangle, 0, 0, this.ClientRectangle.Width, this.ClientRectangle.Height, GraphicsUnit.Pixel, iAttr);
+            iAttr.Dispose();
+            gBuffer.Dispose();
+            buffer.Dispose();
 		}
 	}
 }

@@ -44,6 +44,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 			// Row height fits two lines of plain text plus 3 pixels. For example, a glyph 13 px
 			// high gives 2 * 13 + 3 = 29.
 			this.list.ItemHeight = 2 * (int)g.MeasureString("A", VisualStyle.PlainTextFont).Height + 3;
+			g.Dispose();
 
 			// события сенсорных действий по списку
 			this.list.ItemActivate += this.list_ItemActivate;

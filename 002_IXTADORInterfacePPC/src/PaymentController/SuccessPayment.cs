@@ -86,9 +86,12 @@ namespace IXTADOR.Interface.PPC.PaymentController
 			format.Alignment=format.LineAlignment=StringAlignment.Center;
 			Rectangle r=new Rectangle(0,10,this.ClientRectangle.Width,h);
 			
-			g.DrawString("Платеж отправлен!",VisualStyle.HeaderFont,new SolidBrush(VisualStyle.HeaderForeColor),r,format);
+			using(SolidBrush brush=new SolidBrush(VisualStyle.HeaderForeColor))
+				g.DrawString("Платеж отправлен!",VisualStyle.HeaderFont,brush,r,format);
 			
 			logo.Draw(g, new Point(this.ClientRectangle.Width/2-logo.Size.Width/2, r.Bottom+10));
+			format.Dispose();
+			g.Dispose();
 			this.Refresh();
 		}
 		 

@@ -289,14 +289,15 @@ namespace IXTADOR.Interface.PPC.PaymentController
         {
             // удаляем платёж на сервере
             FavoritePayment[] favs = new FavoritePayment[] { (FavoritePayment)payment };
-            // The list is not refreshed and no message is shown here. The callback only saves the
-            // global list, whatever the result was.
+            // The list is refreshed by the favourites view after this call. The callback shows the
+            // result and saves the global list only when the removal succeeded.
             IXTADOR.Core.Global.Favorites.RemoveFavoritesFromServer
                 (handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
                 proto: (o, pe) => 
                 {
-                    // Saves the global list even when the request failed.
-                    IXTADOR.Core.Storage.Save(IXTADOR.Core.Global.Favorites);
+                    ScreenManager.ShowMessageBox(pe.Message);
+                    if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
+                        IXTADOR.Core.Storage.Save(IXTADOR.Core.Global.Favorites);
                 },
                 favorites: favs);
         }
