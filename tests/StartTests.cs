@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
 using IXTADOR.Basics;
@@ -41,6 +42,54 @@ namespace IXTADOR.Tests
 			MaskedEdit phone = ProgramRun.Get<MaskedEdit>(login, "mskLogin");
 			run.Call(phone, "OnKeyPress", new KeyPressEventArgs('9'));
 			Assert.StartsWith("(9", run.Do(() => phone.Text));
+		}
+
+		[Fact]
+		public void PhoneFieldKeepsItsMaskOnAPasteTooLongAndOnAnEmptyValue()
+		{
+			LoginScreen login = run.Do(() => new LoginScreen());
+			run.Do(() => ScreenManager.GoForward(login));
+			MaskedEdit phone = ProgramRun.Get<MaskedEdit>(login, "mskLogin");
+			run.Do(delegate
+			{
+				phone.Value = "9031234567";
+				phone.Select(13, 1);
+				Clipboard.SetText("78");
+			});
+			run.Call(phone, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.V));
+			Assert.Equal("(903)123-45-67", run.Do(() => phone.Text));
+
+			run.Do(() => phone.ErrorInvalid = true);
+			run.Do(() => phone.Value = "");
+			Assert.Equal("(   )   -  -  ", run.Do(() => phone.Text));
+		}
+
+		[Fact]
+		public void CancelledMoveForwardKeepsTheScreenOnTopAndTheFormLaidOut()
+		{
+			LoginScreen login = run.Do(() => new LoginScreen());
+			run.Do(() => ScreenManager.GoForward(login));
+			int layouts = 0;
+			CancelEventHandler cancel = (screen, e) => e.Cancel = true;
+			ScreenManager.BeginGoForward += cancel;
+			try
+			{
+				run.Do(() => ScreenManager.MoveForward(new LoginScreen()));
+			}
+			finally
+			{
+				ScreenManager.BeginGoForward -= cancel;
+			}
+			Assert.Same(login, run.Current);
+			Assert.True(run.Do(() => run.Form.Controls.Contains(login)));
+			LayoutEventHandler counter = (o, e) => layouts++;
+			run.Do(delegate
+			{
+				run.Form.Layout += counter;
+				run.Form.PerformLayout();
+				run.Form.Layout -= counter;
+			});
+			Assert.Equal(1, layouts);
 		}
 
 		[Fact]

@@ -182,6 +182,9 @@ namespace IXTADOR.Interface.PPC
                             // ignored and the text stays as it was.
                             throw new ApplicationException("Input String Does Not Match Input Mask");
                         }
+                        // Nothing was built: the text was reset to the format or the value ignored
+                        if (newText == "")
+                            break;
                         if (IsValidString(newText))
                         {
                             base.Text = newText;
@@ -270,11 +273,12 @@ namespace IXTADOR.Interface.PPC
             get {
                 return m_inpChar;
             }
-            // Changing the placeholder rebuilds the format, because m_format is made of this
+            // Changing the placeholder rebuilds the format in mask mode, because m_format is made of this
             // character.
             set {
                 m_inpChar = value;
-                InputMask = m_mask;
+                if (m_maskType == InputMaskType.MaskedType)
+                    InputMask = m_mask;
             }
         }
         /// <summary>
@@ -622,7 +626,7 @@ namespace IXTADOR.Interface.PPC
                                 // so it is accepted only if the whole result still fits the mask
                                 // exactly.
                                 string pasteValue = basicText.Substring(0, curStart) + (string) pastedData.GetData(DataFormats.Text) + basicText.Substring(curStart + curLength);
-                                if (IsValidString(pasteValue)) 
+                                if (pasteValue.Length == m_format.Length && IsValidString(pasteValue)) 
                                 {
                                     base.Text = pasteValue;
                                 } else if (m_errInvalid)

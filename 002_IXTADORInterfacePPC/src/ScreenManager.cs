@@ -52,8 +52,10 @@ namespace IXTADOR.Interface.PPC{
                 CancelEventArgs arg = new CancelEventArgs();
                 arg.Cancel = false;
                 BeginGoForward(screen, arg);
-                if (arg.Cancel)
+                if (arg.Cancel) {
+                    form.ResumeLayout();
                     return;
+                }
             }
             // Going forward to a screen already on the stack only reshows it; it is neither pushed
             // twice nor moved to the top.
@@ -85,6 +87,12 @@ namespace IXTADOR.Interface.PPC{
 			IScreenable sc = (IScreenable) screens.Pop();
 			form.Controls.Remove(sc.Control);
 			GoForward(screen);
+			// A cancelled transition puts the replaced screen back on top
+			if (!screens.Contains(screen)) {
+				screens.Push(sc);
+				form.Controls.Add(sc.Control);
+				Show(sc);
+			}
 		}
 
 		private static void Show(IScreenable screen){
