@@ -130,6 +130,30 @@ namespace IXTADOR.Tests
 		}
 
 		[Fact]
+		public void FastPayOfAFixedSumWithCommissionHandsOnThePaymentWithTheCommission()
+		{
+			Provider prv = (Provider)Provider.ProviderMW.Clone();
+			prv.cms = 1.5f;
+			prv.fixedSum = new Money(50, 0);
+			FastPayEditor editor = run.Do(() => new FastPayEditor(prv));
+			run.Do(() => ScreenManager.GoForward(editor));
+			run.Do(() => ProgramRun.Get<System.Collections.Generic.List<MaskedEdit>>(editor, "extras")[0].Value = "9031112233");
+			int completed = 0;
+			editor.CompleteEdit += delegate { completed++; };
+			Button(editor);
+			Assert.Equal(1, completed);
+			Assert.Equal("50.75", editor.EditedPayment.FromAmount.ToString());
+			Assert.Equal("50.00", editor.EditedPayment.ToAmount.ToString());
+			run.Do(() => ScreenManager.GoBack());
+		}
+
+		[Fact]
+		public void MoneyEditorShowsTheAmountItIsMadeWith()
+		{
+			Assert.Equal("50.25", run.Do(() => new MoneyEditor(new Money(50, 25)).Value.ToString()));
+		}
+
+		[Fact]
 		public void EditedFavoriteKeepsItsNewTitleOnTheServer()
 		{
 			FavoritesView view = Open();

@@ -41,7 +41,7 @@ namespace IXTADOR.Interface.PPC
 			// at 99.
 			tbRub.MaxLength=8;
 			tbCop.MaxLength=2;
-			Value=new Money(0,0);
+			Value=value;
 
 			InitItems();
 		}

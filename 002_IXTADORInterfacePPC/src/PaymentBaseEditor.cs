@@ -164,8 +164,8 @@ namespace IXTADOR.Interface.PPC
 				}
 				
 				pvFromAmount.Param = MSG_TOAMOUNT;
-				pvFromAmount.Value =
-					moneyEditor.Value.ComissionUp(cms, payment.Recipient.maxAmount, payment.Recipient.minAmount).ToString("full");
+				fromAmount = moneyEditor.Value.ComissionUp(cms, payment.Recipient.maxAmount, payment.Recipient.minAmount);
+				pvFromAmount.Value = fromAmount.ToString("full");
 				contents.Controls.Add(pvFromAmount);
 			}
 		}
@@ -218,7 +218,7 @@ namespace IXTADOR.Interface.PPC
 			{
 				contents.Controls.Add(extrasTitles[i]);
 				contents.Controls.Add(extras[i]);
-				if(fi == payment.Fields.Account && payment.Recipient.id == Provider.CONTACT_ID)
+				if((extras[i].Tag as FieldItem) == payment.Fields.Account && payment.Recipient.id == Provider.CONTACT_ID)
 				{
 					PutContactItems();
 				}

@@ -26,6 +26,8 @@ namespace IXTADOR.Interface.PPC.PaymentController
 			if(!Valid)
 				return;
 			Complete();
+			if(CompleteEdit != null)
+				CompleteEdit(this, EventArgs.Empty);
 		}
 		
 		#region Abstract Screen Members
