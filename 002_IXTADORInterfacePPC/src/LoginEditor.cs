@@ -132,7 +132,9 @@ namespace IXTADOR.Interface.PPC
             base.OnResize(e);
             // Width fits about fifteen digit widths plus a 10-pixel margin, enough for the mask's
             // ten digits and its brackets and dashes.
-            Int32 w = (Int32)CreateGraphics().MeasureString("0", Font).Width * 15 + 10;
+            Int32 w;
+            using (Graphics g = CreateGraphics())
+                w = (Int32)g.MeasureString("0", Font).Width * 15 + 10;
             mskLogin.Bounds = new Rectangle(ClientRectangle.Width / 2 - w / 2, mskLogin.Top, w, mskLogin.Height);
         }
 		#endregion

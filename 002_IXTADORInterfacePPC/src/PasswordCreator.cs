@@ -41,7 +41,7 @@ namespace IXTADOR.Interface.PPC
         /// <param name="e">Параметры события</param>
         private void b_Activate(object sender, EventArgs e)
         {
-            // Validate only checks that both fields match; two empty fields are equal and pass.
+            // Validate checks that the password is not empty and that both fields match.
             if (false == this.Validate())
                 return;
 
@@ -69,6 +69,12 @@ namespace IXTADOR.Interface.PPC
                     );
                 this.tbPass.Text = "";
                 this.tbRePass.Text = "";
+                this.tbPass.Focus();
+                return false;
+            }
+            if (this.tbPass.Text == string.Empty)
+            {
+                ScreenManager.ShowMessageBox("Введите пароль", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                 this.tbPass.Focus();
                 return false;
             }

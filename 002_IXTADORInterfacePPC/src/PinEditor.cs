@@ -250,7 +250,8 @@ namespace IXTADOR.Interface.PPC
             base.OnResize(e);
             // Width is twice the width of five digits plus a margin, giving room for up to ten
             // digits.
-            mskPin.Width = 2 * ((Int32)CreateGraphics().MeasureString("12345", mskPin.Font).Width + 5);
+            using (Graphics g = CreateGraphics())
+                mskPin.Width = 2 * ((Int32)g.MeasureString("12345", mskPin.Font).Width + 5);
             mskPin.Location = new Point(Contents.ClientRectangle.Width / 2 - mskPin.Width / 2, mskPin.Location.Y);
         }
 

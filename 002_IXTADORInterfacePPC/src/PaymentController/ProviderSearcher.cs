@@ -86,7 +86,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
         {
             base.OnResize(e);
 
-            lHeader.Bounds = new Rectangle(offsetLeft, offsetTop, Contents.ClientRectangle.Width - 2 * offsetTop, lHeader.Height);
+            lHeader.Bounds = new Rectangle(offsetLeft, offsetTop, Contents.ClientRectangle.Width - 2 * offsetLeft, lHeader.Height);
             tbInput.Bounds = new Rectangle(offsetLeft, lHeader.Bottom + offsetTop, Contents.ClientRectangle.Width - 2 * offsetLeft, tbInput.Height);
             list.Bounds = new Rectangle(offsetLeft, tbInput.Bottom, Contents.ClientRectangle.Width - 2 * offsetLeft, Contents.ClientRectangle.Bottom - tbInput.Bottom - 5);
         }
