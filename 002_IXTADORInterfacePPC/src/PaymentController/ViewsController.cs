@@ -289,15 +289,16 @@ namespace IXTADOR.Interface.PPC.PaymentController
         {
             // удаляем платёж на сервере
             FavoritePayment[] favs = new FavoritePayment[] { (FavoritePayment)payment };
-            // The list is refreshed by the favourites view after this call. The callback shows the
-            // result and saves the global list only when the removal succeeded.
+            // The list is refreshed by the favourites view after this call. The callback saves the
+            // global list when the removal succeeded and shows the message when it failed.
             IXTADOR.Core.Global.Favorites.RemoveFavoritesFromServer
                 (handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreen),
                 proto: (o, pe) => 
                 {
-                    ScreenManager.ShowMessageBox(pe.Message);
                     if (pe.ProtocolState == ProtocolState.OK && pe.ResultCode == 0)
                         IXTADOR.Core.Storage.Save(IXTADOR.Core.Global.Favorites);
+                    else
+                        ScreenManager.ShowMessageBox(pe.Message);
                 },
                 favorites: favs);
         }
