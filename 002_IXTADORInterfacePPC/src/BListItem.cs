@@ -52,10 +52,10 @@ namespace IXTADOR.Interface.PPC
                 }
                 else
                 {
-                    // The last fixed-width cell takes the space that is left. Here width may still
-                    // hold the value set by an earlier ratio cell.
+                    // The last fixed-width cell takes the space that is left up to the clip
+                    // rectangle's right edge.
                     if (cells[cells.Count - 1] == cell)
-                        cell.Width = width - x;
+                        cell.Width = e.ClipRectangle.Right - x;
                     Rectangle rec = new Rectangle(x, y, cell.Width + cellPadding, height);
                     cell.Draw(new PaintEventArgs(e.Graphics, rec));
                     x += cell.Width + cellPadding;

@@ -21,7 +21,8 @@ namespace IXTADOR.Interface.PPC
 
 			// The row height is one text line scaled for the screen density plus 3 pixels. For
 			// example, 13 × 1.8 + 3 gives 26.
-			ItemHeight = (int) (CreateGraphics().MeasureString("Z", VisualStyle.PlainTextFont).Height * multiplier + 3);
+			using (Graphics g = CreateGraphics())
+				ItemHeight = (int) (g.MeasureString("Z", VisualStyle.PlainTextFont).Height * multiplier + 3);
 
 			ShowScrollbar = true;
 		}

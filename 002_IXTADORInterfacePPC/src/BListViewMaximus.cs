@@ -31,6 +31,7 @@ namespace IXTADOR.Interface.PPC
 			// The header is one and a half lines of plain text plus 3 pixels. For example, a text
 			// height of 14 gives 14 * 1.5 + 3 = 24.
 			this.headerHeight = (int)(g.MeasureString("Z", VisualStyle.PlainTextFont).Height * 1.5 + 3);
+			g.Dispose();
 		}
 
 		#region вычисляемые свойстива
@@ -87,6 +88,10 @@ namespace IXTADOR.Interface.PPC
 			// ResizeColumns. просто возьмем и нарисуем header
 			// а если список не пуст, и когда размеры ячеек вычисились, то
 			// можно смело растянуть заголовок до размеров списка и перерисоваться
+
+			// The list's place depends on whether it is empty, so it is laid out again for the new
+			// rows.
+			this.OnResize(EventArgs.Empty);
 
 			// запомним размеры элементов заголовка в их начальном положении
 			if (this.list.BaseItems.Count > 0 && this.header.Cells.Count > 0)
@@ -174,7 +179,8 @@ namespace IXTADOR.Interface.PPC
 			if (e is MouseEventArgs)
 			{
 				MouseEventArgs m = e as MouseEventArgs;
-				p = new Point(m.X, m.Y);
+				// The tap is in the list's coordinates; the menu is placed in this control's.
+				p = new Point(m.X, m.Y + this.list.Top);
 				if (p.Y + this.menu.Height > this.Bounds.Bottom)
 					p.Y -= this.menu.Height / 2;
 				if (p.X + this.menu.Width > this.Bounds.Right)

@@ -182,24 +182,22 @@ namespace IXTADOR.Interface.PPC
 			{
 				case Alignment.Left:
 				{					
+					width = clientRect.Width - margin;
 					if (aImage != null)
 					{
-						width = clientRect.Width - margin;
 						imageRect = new Rectangle(width - margin - aImage.Size.Width, 
 							(clientRect.Height / 2 - aImage.Size.Height / 2 + vMargin), 
 							aImage.Size.Width, aImage.Size.Height);
 
 						aImage.Draw(e.Graphics, imageRect);
-						// This subtracts the running width from itself as well, so after an icon
-						// width goes negative and the text rectangle gets a negative width.
-						width -= aImage.Size.Width + width;
+						// The text then ends before the icon and its margin.
+						width -= aImage.Size.Width + margin;
 					}
 
-					// Left alignment places the text rectangle at the origin rather than at
-					// clientRect.X, so it relies on the graphics being positioned at the cell.
-					textRect = new Rectangle(margin, vMargin, width - margin, clientRect.Height);
+					textRect = new Rectangle(clientRect.X + margin, clientRect.Y + vMargin, width - margin, clientRect.Height);
 
-					e.Graphics.DrawString(Text, Font, new SolidBrush(TextColor), textRect, StringFormat);
+					using (SolidBrush brush = new SolidBrush(TextColor))
+						e.Graphics.DrawString(Text, Font, brush, textRect, StringFormat);
 				}
 					break;
 				case Alignment.Right:
@@ -222,6 +220,7 @@ namespace IXTADOR.Interface.PPC
 
 						e.Graphics.DrawImage(bitmap, destRect, imageRect.X, imageRect.Y, 
 							imageRect.Width, imageRect.Height, GraphicsUnit.Pixel, attr);
+						attr.Dispose();
 
 						// The text then starts after the icon plus one margin. For example, a
 						// 16-pixel icon leaves text starting 20 pixels in.
@@ -231,7 +230,8 @@ namespace IXTADOR.Interface.PPC
 					textRect = new Rectangle(clientRect.X + margin + width, clientRect.Y + vMargin, clientRect.Width - (margin + width), 
 						clientRect.Height - vMargin);
 
-					e.Graphics.DrawString(Text, Font, new SolidBrush(TextColor), textRect, StringFormat);
+					using (SolidBrush brush = new SolidBrush(TextColor))
+						e.Graphics.DrawString(Text, Font, brush, textRect, StringFormat);
 				}
 					break;
 				case Alignment.Top:
@@ -241,7 +241,8 @@ namespace IXTADOR.Interface.PPC
 			}
 
 			if (drawVerticalSeparator)
-				e.Graphics.DrawLine(new Pen(Color.White), clientRect.Right - 1, clientRect.Top + 2, clientRect.Right - 1, clientRect.Bottom - 2);
+				using (Pen pen = new Pen(Color.White))
+					e.Graphics.DrawLine(pen, clientRect.Right - 1, clientRect.Top + 2, clientRect.Right - 1, clientRect.Bottom - 2);
 		}
 		#endregion
 	}

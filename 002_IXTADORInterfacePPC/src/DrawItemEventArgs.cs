@@ -115,7 +115,8 @@ namespace IXTADOR.Interface.PPC
 			Rectangle r = this.rect;
 			// Outline drawn one pixel inside Bounds on every side.
 			r.Inflate(-1, -1);
-			this.graphics.DrawRectangle(new Pen(SystemColors.Highlight), r);
+			using (Pen pen = new Pen(SystemColors.Highlight))
+				this.graphics.DrawRectangle(pen, r);
 		}
 
 		public DrawItemState State

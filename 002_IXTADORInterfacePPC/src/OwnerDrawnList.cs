@@ -280,6 +280,11 @@ namespace IXTADOR.Interface.PPC
 				if (m_bmpOffscreen != null)
 					m_bmpOffscreen.Dispose();
 				m_bmpOffscreen = new Bitmap(Width, Height);
+
+				if (gxOff != null)
+					gxOff.Dispose();
+				
+				gxOff = Graphics.FromImage(m_bmpOffscreen);
 			}
 			else
 			{				
@@ -403,11 +408,11 @@ namespace IXTADOR.Interface.PPC
 		{
 			base.OnMouseUp(e);
 
-			if (!Bounds.Contains(e.X, e.Y))
+			if (!ClientRectangle.Contains(e.X, e.Y))
 				return;
 
 			// The change event is raised on release, not on press, and only for a tap that ends
-			// inside Bounds.
+			// inside the control.
 			if (prevSelection != selectedIndex)
 				OnSelectedIndexChanged(EventArgs.Empty);
 		}
@@ -417,7 +422,7 @@ namespace IXTADOR.Interface.PPC
 			switch (e.KeyCode)
 			{
 				case Keys.Down:
-					if (SelectedIndex < vScroll.Maximum)
+					if (SelectedIndex < BaseItems.Count - 1)
 					{
 						// When the next row is off-screen, the field is changed directly and
 						// EnsureVisible scrolls, which repaints everything through ValueChanged;
@@ -448,7 +453,7 @@ namespace IXTADOR.Interface.PPC
 					break;
 
 				case Keys.Next:
-					SelectedIndex = Math.Min(vScroll.Maximum, SelectedIndex + DrawCount);
+					SelectedIndex = Math.Min(BaseItems.Count - 1, SelectedIndex + DrawCount);
 					EnsureVisible(SelectedIndex);
 					break;
 

@@ -75,6 +75,14 @@ namespace IXTADOR.Interface.PPC{
 		#region Text
 		protected override void OnTextChanged(EventArgs e) {
 			mText = Text;
+			// A label already sized wraps the new text at its width and takes its height, as in
+			// OnResize.
+			if (mLastWidth > 0){
+				UpdateLines(mLastWidth);
+				Height = mLineHeight * mLines.Count;
+				mNeedRefreshBuffer = mDoubleBuffer;
+				Invalidate();
+			}
 			base.OnTextChanged(e);
 		}
 		#endregion

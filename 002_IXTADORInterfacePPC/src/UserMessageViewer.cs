@@ -62,8 +62,7 @@ namespace IXTADOR.Interface.PPC
         }
 
         /// <summary>
-        /// Estimates the label height from the width of "X" times the text length, divided by the
-        /// line height, with a minimum of 30. It does not use the label width.
+        /// The label height is that of its text wrapped at the label width, with a minimum of 30.
         /// </summary>
         protected override void OnResize(EventArgs e)
         {
@@ -75,11 +74,7 @@ namespace IXTADOR.Interface.PPC
                 Graphics grf = CreateGraphics();
                 try
                 {
-                    Size sCharSize = grf.MeasureString("X", lMessage.Font).ToSize();
-                    int iCount = lMessage.Text.Length;
-                    int iHeight = sCharSize.Height;
-                    int iSize = (sCharSize.Width + 1) * iCount;
-                    lMessage.Height = iSize / iHeight;
+                    lMessage.Height = (int)grf.MeasureString(lMessage.Text, lMessage.Font, lMessage.Width).Height + 1;
                     if (lMessage.Height < 30)
                         lMessage.Height = 30;
                 }

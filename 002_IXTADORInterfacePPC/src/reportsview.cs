@@ -70,11 +70,12 @@ namespace IXTADOR.Interface.PPC
 		}
 		public virtual void ForceRefresh(object sender, EventArgs e)
 		{
-			pays = new PaymentList();
-			pays.GetReports(new ProgressDelegate(ScreenManager.ShowModalWaitScreen), delegate(object o, Net.ProtocolResultEventArgs pe)
+			PaymentList loaded = new PaymentList();
+			loaded.GetReports(new ProgressDelegate(ScreenManager.ShowModalWaitScreen), delegate(object o, Net.ProtocolResultEventArgs pe)
 			{
 				ScreenManager.ShowMessageBox(pe.Message);
-				return;
+				// The shown payments are replaced only by a list that did load.
+				if(pe.ProtocolState==Net.ProtocolState.OK && pe.ResultCode == 0) pays = loaded;
 			}, period);
 			RefreshList();
 		}
@@ -89,7 +90,8 @@ namespace IXTADOR.Interface.PPC
 				PaymentBaseDetailer pd = new PaymentBaseDetailer(pay);
 				ScreenManager.GoForward(pd);
 			}
-			catch {
+			catch(Exception ex) {
+				ScreenManager.ShowMessageBox(ex.Message);
 			}
 			finally {
 				Cursor.Current = Cursors.Default;
