@@ -155,6 +155,41 @@ namespace IXTADOR.Tests
 			Assert.Equal("Заметь", Shown(Assert.IsType<UserMessagesView>(run.Current))[0].text);
 		}
 
+		[Fact]
+		public void MessagesComingToTheEmptyListShowTheHeaderAndThePopupKeepsItsItems()
+		{
+			run.SignUp();
+			UserMessagesView view = Lk();
+			BListViewMaximus c = Contents(view);
+			Write(NewMessage(view), Global.User.Login, "Себе");
+			run.Menu("Обновить");
+			Assert.Single(Shown(view));
+			// the list, sized while empty, moves under the header its rows bring
+			Assert.Equal(new Rectangle(0, c.HeaderHeight, c.Width, c.Height - c.HeaderHeight), run.Do(() => c.ListView.Bounds));
+
+			run.Tap(c.ListView, 2);
+			// the popup (no scroll bar) is drawn after its items are refreshed
+			Color shown = run.Do(delegate
+			{
+				c.Menu.RefreshItems();
+				using (Bitmap b = new Bitmap(c.Menu.Width, c.Menu.Height))
+				{
+					c.Menu.DrawToBitmap(b, new Rectangle(0, 0, b.Width, b.Height));
+					return b.GetPixel(b.Width / 2, c.Menu.ItemHeight / 2);
+				}
+			});
+			Color green = VisualStyle.BPopupMenuItemColor1;
+			Assert.True(Math.Abs(shown.R - green.R) + Math.Abs(shown.G - green.G) + Math.Abs(shown.B - green.B) < 60, shown.ToString());
+
+			// Down past the last item stays on it, and Return picks it
+			run.Reply = DialogResult.Yes;
+			for (int i = 0; i < 4; i++)
+				run.Call(c.Menu, "OnKeyDown", new KeyEventArgs(Keys.Down));
+			run.Call(c.Menu, "OnKeyUp", new KeyEventArgs(Keys.Return));
+			run.Reply = DialogResult.OK;
+			Assert.Empty(Shown(view));
+		}
+
 		static IEnumerable<Control> All(Control c)
 		{
 			return c.Controls.Cast<Control>().SelectMany(x => All(x).Concat(new[] { x }));

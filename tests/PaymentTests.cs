@@ -177,6 +177,27 @@ namespace IXTADOR.Tests
 		}
 
 		[Fact]
+		public void SmartLabelGivenNewTextAfterSizingWrapsItAndGrows()
+		{
+			string text = "Оплата услуг провайдера без комиссии в любое время суток";
+			string[] shown = run.Do(delegate
+			{
+				using (Panel parent = new Panel())
+				{
+					SmartLabel label = new SmartLabel();
+					parent.Controls.Add(label);
+					label.Text = "Оператор";
+					label.Width = 100;
+					int oneLine = label.Height;
+					label.Text = text;
+					return new[] { label.GetLine(0), (label.Height > oneLine).ToString() };
+				}
+			});
+			Assert.StartsWith(shown[0], text);
+			Assert.Equal("True", shown[1]);
+		}
+
+		[Fact]
 		public void ContactBankChosenByRegionAndCityGoesIntoTheAccount()
 		{
 			FavoritesView view = Open();

@@ -85,9 +85,13 @@ namespace IXTADOR.Tests
 			run.SignUp();
 			Pay(201, "12.00");
 			BListView list = Open(0);
+			int changed = 0;
+			run.Do(() => list.SelectedIndexChanged += delegate { changed++; });
 			MouseEventArgs tap = new MouseEventArgs(MouseButtons.Left, 1, 20, list.ItemHeight / 2, 0);
 			run.Call(list, "OnMouseDown", tap);
 			run.Call(list, "OnMouseUp", tap);
+			// the list sits under the header; the tap on its first row changes the selection
+			Assert.Equal(1, changed);
 			PaymentBaseDetailer details = Assert.IsType<PaymentBaseDetailer>(run.Current);
 			string[] lines = run.Do(() => ProgramRun.Get<ScrollableControl>(details, "contents").Controls.Cast<ParamVal>()
 				.Select(p => p.param + p.val).ToArray());
@@ -95,6 +99,41 @@ namespace IXTADOR.Tests
 			Assert.Contains("Номер счета/телефона: 9161234567", lines);
 			Assert.Contains("Зачислено: 12 руб. ", lines);
 			Assert.Contains("Статус: Проведен", lines);
+		}
+
+		/// <summary>Whether a pixel darker than the white ground lies in the columns [from, to) of the shot</summary>
+		static bool Drawn(Bitmap shot, int from, int to)
+		{
+			for (int x = from; x < to; x++)
+				for (int y = 0; y < shot.Height; y++)
+					if (shot.GetPixel(x, y).GetBrightness() < 0.5f)
+						return true;
+			return false;
+		}
+
+		[Fact]
+		public void LastCellOfARowFillsTheRowAndLeftAlignedTextIsDrawnInItsCell()
+		{
+			Bitmap shot = new Bitmap(200, 24);
+			BListItem row = new BListItem();
+			Cell half = new Cell("Оператор"), rest = new Cell("12.00"), left = new Cell("Сумма");
+			half.Ratio = 50;
+			row.Cells.Add(half);
+			row.Cells.Add(rest);
+			left.TextAligment = Alignment.Left;
+			run.Do(delegate
+			{
+				using (Graphics g = Graphics.FromImage(shot))
+				{
+					row.Draw(new PaintEventArgs(g, new Rectangle(0, 0, 200, 24)));
+					g.Clear(Color.White);
+					left.Draw(new PaintEventArgs(g, new Rectangle(60, 0, 100, 24)));
+				}
+			});
+			// 200 less the half of 100 and 3 of padding
+			Assert.Equal(97, rest.Width);
+			Assert.True(Drawn(shot, 60, 160), "no text in the cell");
+			Assert.False(Drawn(shot, 0, 60), "text left of the cell");
 		}
 	}
 }
