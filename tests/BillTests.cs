@@ -78,7 +78,11 @@ namespace IXTADOR.Tests
 		void Tap(OwnerDrawnList c, int row)
 		{
 			Point m = new Point(10, row * c.ItemHeight + 2);
-			Assert.True(run.Do(() => c.Visible && c.ClientRectangle.Contains(m) && c.PointToScreen(m) == c.Parent.PointToScreen(c.Location + (Size)m)), "nothing to tap there");
+			Func<bool> there = () => run.Do(() => c.Visible && c.ClientRectangle.Contains(m) && c.PointToScreen(m) == c.Parent.PointToScreen(c.Location + (Size)m));
+			// a popup shown for the first time gets its size from the X server's answer a moment later
+			for (int i = 0; i < 40 && !there(); i++)
+				Thread.Sleep(50);
+			Assert.True(there(), "nothing to tap there");
 			run.Tap(c, m.Y);
 		}
 
