@@ -53,7 +53,7 @@ namespace IXTADOR.Interface.PPC
 				if (_minimum!=value)
 				{
 					_minimum=value ;
-					((Control)this).Invalidate();
+					this.Invalidate();
 					if (this.MinimumChanged != null)
 					{
 						this.MinimumChanged(this, EventArgs.Empty);
@@ -76,7 +76,7 @@ namespace IXTADOR.Interface.PPC
 				if (_maximum!=value)
 				{
 					_maximum = value;
-					((Control)this).Invalidate();
+					this.Invalidate();
 					if (this.MaximumChanged != null)
 					{
 						this.MaximumChanged(this, EventArgs.Empty);
@@ -99,7 +99,7 @@ namespace IXTADOR.Interface.PPC
 				if (_value!=value)
 				{
 					_value = value;
-					((Control)this).Invalidate();
+					this.Invalidate();
 					if (this.ValueChanged != null)
 					{
 						this.ValueChanged(this, EventArgs.Empty);
@@ -122,7 +122,7 @@ namespace IXTADOR.Interface.PPC
 				if (_borderColor!=value)
 				{
 					_borderColor=value;
-					((Control)this).Invalidate();
+					this.Invalidate();
 				}
 			}
 		}
