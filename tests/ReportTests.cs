@@ -120,7 +120,7 @@ namespace IXTADOR.Tests
 			half.Ratio = 50;
 			row.Cells.Add(half);
 			row.Cells.Add(rest);
-			left.TextAligment = Alignment.Left;
+			left.TextAlignment = Alignment.Left;
 			run.Do(delegate
 			{
 				using (Graphics g = Graphics.FromImage(shot))

@@ -73,7 +73,7 @@ namespace IXTADOR.Interface.PPC
 			}
 		}
 
-		public Alignment TextAligment
+		public Alignment TextAlignment
 		{
 			get { return textAlignment; }
 			set

@@ -85,7 +85,7 @@ namespace IXTADOR.Interface.PPC
 
 			vScroll = new VScrollBar();
 			vScroll.Hide();
-			vScroll.ValueChanged += new EventHandler(vScrollcroll_ValueChanged);
+			vScroll.ValueChanged += new EventHandler(vScroll_ValueChanged);
 			vScroll.Value = 0;
 			Controls.Add(vScroll);
 
@@ -535,7 +535,7 @@ namespace IXTADOR.Interface.PPC
 
 		#region Private methods
 
-		private void vScrollcroll_ValueChanged(object sender, EventArgs e)
+		private void vScroll_ValueChanged(object sender, EventArgs e)
 		{
 			Refresh();
 		}
