@@ -37,13 +37,13 @@ namespace IXTADOR.Interface.PPC
 
             // The raw device context is used for the native call and must be released before the
             // Graphics is used again.
-            IntPtr hwnd = gr.GetHdc();
+            IntPtr hdc = gr.GetHdc();
             // The enum values are passed straight through as the Win32 mode: 0 is horizontal and 1
             // is vertical.
-            bool result = Win32.GradientFill(hwnd, tv, (uint)tv.Length, gr_rect, (uint)gr_rect.Length, (uint)fillDir);
+            bool result = Win32.GradientFill(hdc, tv, (uint)tv.Length, gr_rect, (uint)gr_rect.Length, (uint)fillDir);
             // A failure only asserts in debug builds. Otherwise the caller just gets false.
             Debug.Assert(result, string.Format("GradientFill failed: {0}", Marshal.GetLastWin32Error()));
-            gr.ReleaseHdc(hwnd);
+            gr.ReleaseHdc(hdc);
             return result;
         }
     }
