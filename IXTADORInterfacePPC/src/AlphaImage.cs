@@ -29,11 +29,7 @@ namespace IXTADOR.Interface.PPC
 
 		public AlphaImage(string resName)
 		{
-
-			System.Reflection.Assembly assembly = ResourceManager.asm;
-			IImage img = CreateIImageFromAssemblyResource(assembly, ResourceManager.res+"."+resName);
-
-			SetImage(img);
+			SetImage(CreateIImageFromAssemblyResource(ResourceManager.asm, ResourceManager.res+"."+resName));
 		}
 
 		public static AlphaImage CreateFromAssemblyResource(Assembly assembly, string resourceName)
@@ -82,8 +78,7 @@ namespace IXTADOR.Interface.PPC
 			assembly.GetManifestResourceStream(resourceName).CopyTo(resStream);
 			// GetBuffer returns the stream's whole internal array, so the real data length is
 			// passed separately from the stream length.
-			byte[] data = resStream.GetBuffer();
-			factory.CreateImageFromBuffer(data, (uint)resStream.Length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
+			factory.CreateImageFromBuffer(resStream.GetBuffer(), (uint)resStream.Length, BufferDisposalFlag.BufferDisposalFlagNone, out img);
 			return img;
 		}
 
