@@ -58,7 +58,7 @@ namespace IXTADOR.Tests
 		public void OrderedCallShowsSuccessOkGoesHomeAndTheBalanceDrops()
 		{
 			PressButton(OpenCall("79031234567"));
-			Assert.Equal("CumutatorSuccessView", run.Current.GetType().Name);
+			Assert.Equal("ComutatorSuccessView", run.Current.GetType().Name);
 			PressButton(run.Current);
 			Assert.IsType<MainScreen>(run.Current);
 			Assert.Equal("Баланс: 95.00 р.", run.BalanceShown);

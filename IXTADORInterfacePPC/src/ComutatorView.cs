@@ -17,13 +17,13 @@ namespace IXTADOR.Interface.PPC
 		/// Confirmation screen shown after the service reports a successful call order; its only
 		/// button returns to the home screen.
 		/// </summary>
-		private class CumutatorSuccessView : TypicalScreen, IAScreenable, ISipScreenable, IScreenable
+		private class ComutatorSuccessView : TypicalScreen, IAScreenable, ISipScreenable, IScreenable
 		{
 			private MainMenu emptyMenu;
 			private ArrangementControl buttons;
 			private ScrollableControl contents = new ScrollableControl();
 
-			public CumutatorSuccessView() : base()
+			public ComutatorSuccessView() : base()
 			{
 				Label l=new Label();
 				l.Text="Звонок успешно заказан";
@@ -386,13 +386,13 @@ namespace IXTADOR.Interface.PPC
 				{
 					if(pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.OK)
 					{
-						CumutatorSuccessView csv;
+						ComutatorSuccessView csv;
 						// The call counts as ordered only when the payment state is Зачислен and
 						// the service result code is 0; otherwise the service's ResultValue text
 						// is added to the error message.
 						if(c.State == PaymentState.Payed && c.ResultCode == 0)
 						{
-							csv = new CumutatorSuccessView();
+							csv = new ComutatorSuccessView();
 							ScreenManager.GoForward(csv);
 						}
 						else
