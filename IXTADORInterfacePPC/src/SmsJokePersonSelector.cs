@@ -31,7 +31,7 @@ namespace IXTADOR.Interface.PPC
 
 		private ScrollableControl contents = new ScrollableControl();
 		private RadioButton rbMyself = new RadioButton();
-		private RadioButton rbAnonimous = new RadioButton();
+		private RadioButton rbAnonymous = new RadioButton();
 		private RadioButton rbPerson = new RadioButton();
 
 		private Label lSumm = new Label();
@@ -55,10 +55,10 @@ namespace IXTADOR.Interface.PPC
 			this.rbMyself.ForeColor = VisualStyle.PlainTextForeColor;
 			this.rbMyself.Height += addc;
 
-			this.rbAnonimous.Text = "Анонимно";
-			this.rbAnonimous.Font = VisualStyle.TitleFont;
-			this.rbAnonimous.ForeColor = VisualStyle.PlainTextForeColor;
-			this.rbAnonimous.Height += addc;
+			this.rbAnonymous.Text = "Анонимно";
+			this.rbAnonymous.Font = VisualStyle.TitleFont;
+			this.rbAnonymous.ForeColor = VisualStyle.PlainTextForeColor;
+			this.rbAnonymous.Height += addc;
 
 			this.rbPerson.Text = "От... :)";
 			this.rbPerson.Font = VisualStyle.TitleFont;
@@ -71,14 +71,14 @@ namespace IXTADOR.Interface.PPC
 			this.lSumm.Height += addc + 10;
 
 			this.rbMyself.CheckedChanged += new EventHandler(OnCheckedChanged);
-			this.rbAnonimous.CheckedChanged += new EventHandler(OnCheckedChanged);
+			this.rbAnonymous.CheckedChanged += new EventHandler(OnCheckedChanged);
 			this.rbPerson.CheckedChanged += new EventHandler(OnCheckedChanged);
 
 			// On a new RadioButton this raises CheckedChanged, which already sets SelPerson.
 			this.rbMyself.Checked = true;
 
 			contents.Controls.Add(rbMyself);
-			contents.Controls.Add(rbAnonimous);
+			contents.Controls.Add(rbAnonymous);
 			contents.Controls.Add(rbPerson);
 			contents.Controls.Add(lSumm);
 
@@ -99,7 +99,7 @@ namespace IXTADOR.Interface.PPC
 			{
 				SelPerson = JokePerson.Myself;
 			}
-			else if (rbAnonimous.Checked)
+			else if (rbAnonymous.Checked)
 			{
 				SelPerson = JokePerson.Anonimous;
 			}
