@@ -80,9 +80,9 @@ namespace IXTADOR.Interface.PPC
 			mi.Click += OnOpen;
 			this.contents.Menu.Add(mi);
 			// меню "Ответить"
-			BMenuItem m2 = new BMenuItem("Ответить");
-			m2.Click += OnReply;
-			this.contents.Menu.Add(m2);
+			BMenuItem miReply = new BMenuItem("Ответить");
+			miReply.Click += OnReply;
+			this.contents.Menu.Add(miReply);
 			// меню "Удалить"
 			BMenuItem miRemove = new BMenuItem("Удалить");
 			miRemove.Click += OnRemove;
