@@ -33,7 +33,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 
 		}
 
-		#region Overriden Methods
+		#region Overridden Methods
 
 		protected override  ArrangementControl Buttons 
 		{

@@ -202,7 +202,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
 				this.RefreshList();
 		}
 
-		#region Descedant
+		#region Descendant
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
