@@ -86,10 +86,10 @@ namespace IXTADOR.Interface.PPC
 						}
 					);
 				};
-				ScreenManager.GoForward(view as TypicalScreen);
+				ScreenManager.GoForward(view);
 			
 			};
-			ScreenManager.GoForward((TypicalScreen)editor);
+			ScreenManager.GoForward(editor);
 		}
 
 		#endregion
@@ -98,7 +98,7 @@ namespace IXTADOR.Interface.PPC
 
 		private Joke PhoneJokeToJoke(PhoneJoke pj)
 		{
-			return pj as Joke;
+			return pj;
 		}
 
 		#endregion

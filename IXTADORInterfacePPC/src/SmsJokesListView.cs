@@ -81,7 +81,7 @@ namespace IXTADOR.Interface.PPC
 
 		private Joke SmsJokeToJoke(SmsJoke sj)
 		{
-			return sj as Joke;
+			return sj;
 		}
 	
 		#endregion
