@@ -77,8 +77,7 @@ namespace IXTADOR.Interface.PPC
 				bli.Cells.Add(c);
 				
                 // comment
-				Cell com=new Cell(bill.Comment);
-				bli.Cells.Add(com);
+				bli.Cells.Add(new Cell(bill.Comment));
 				bli.Tag=bill;
 	
 				list.ListView.Add(bli);

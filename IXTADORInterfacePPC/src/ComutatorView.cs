@@ -386,19 +386,16 @@ namespace IXTADOR.Interface.PPC
 				{
 					if(pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.OK)
 					{
-						ComutatorSuccessView csv;
 						// The call counts as ordered only when the payment state is Зачислен and
 						// the service result code is 0; otherwise the service's ResultValue text
 						// is added to the error message.
 						if(c.State == PaymentState.Payed && c.ResultCode == 0)
 						{
-							csv = new ComutatorSuccessView();
-							ScreenManager.GoForward(csv);
+							ScreenManager.GoForward(new ComutatorSuccessView());
 						}
 						else
 						{
-							string errMessage = c.ResultValue;
-							ScreenManager.ShowMessageBox("Звонок не состоялся. "+errMessage,
+							ScreenManager.ShowMessageBox("Звонок не состоялся. "+c.ResultValue,
 								"Ошибка",MessageBoxButtons.OK,MessageBoxIcon.Exclamation,MessageBoxDefaultButton.Button1);
 						}
 

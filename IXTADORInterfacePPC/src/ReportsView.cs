@@ -87,8 +87,7 @@ namespace IXTADOR.Interface.PPC
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				Cursor.Show();
-				PaymentBaseDetailer pd = new PaymentBaseDetailer(pay);
-				ScreenManager.GoForward(pd);
+				ScreenManager.GoForward(new PaymentBaseDetailer(pay));
 			}
 			catch(Exception ex) {
 				ScreenManager.ShowMessageBox(ex.Message);

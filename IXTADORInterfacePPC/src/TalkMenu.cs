@@ -76,8 +76,7 @@ namespace IXTADOR.Interface.PPC{
 			ScreenManager.GoForward(PhoneJokesListView.Instance);
 		}
 		private void OnCall(object sender, EventArgs e){
-			ComutatorView comView = new ComutatorView();
-			ScreenManager.GoForward(comView);
+			ScreenManager.GoForward(new ComutatorView());
 		}
 		
 		#region Layout

@@ -72,8 +72,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
                 if (provider.name.ToLower().StartsWith(tbInput.Text.ToLower()) && !provider.isDir)
                 {
                     BListItem item = new BListItem();
-                    Cell nameCell = new Cell(provider.name);
-                    item.Cells.Add(nameCell);
+                    item.Cells.Add(new Cell(provider.name));
                     list.Add(item);
                     // The provider is stored on the row so that OnActivate can get it back.
                     item.Tag = provider;

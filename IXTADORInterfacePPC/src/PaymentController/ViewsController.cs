@@ -239,8 +239,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
                             {
                                 // ResultValue is added to the message text and is shown to the
                                 // user as the reason for the refusal.
-                                string res = favorite.ResultValue;
-                                ScreenManager.ShowMessageBox("Платеж не отправлен. " + res);
+                                ScreenManager.ShowMessageBox("Платеж не отправлен. " + favorite.ResultValue);
                             }
                         }
                         else
