@@ -126,15 +126,15 @@ namespace IXTADOR.Interface.PPC
 					case JokePerson.Anonimous:
 						// Each sender type reads its price from its own fixed JokesTree key.
 						this.lSumm.Text = cost + 
-							Jokes.Instance.JokesTree[469].fixedSum.ToString("full");
+							Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONIMOUS].fixedSum.ToString("full");
 						break;
 					case JokePerson.Myself:
 						this.lSumm.Text = cost + 
-							Jokes.Instance.JokesTree[199].fixedSum.ToString("full");
+							Jokes.Instance.JokesTree[Jokes.PRV_ID_MYSELF].fixedSum.ToString("full");
 						break;
 					case JokePerson.Person:
 						this.lSumm.Text = cost + 
-							Jokes.Instance.JokesTree[470].fixedSum.ToString("full");
+							Jokes.Instance.JokesTree[Jokes.PRV_ID_PERSON].fixedSum.ToString("full");
 						break;
 				}
 			}
