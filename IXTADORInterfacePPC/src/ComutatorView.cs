@@ -17,13 +17,13 @@ namespace IXTADOR.Interface.PPC
 		/// Confirmation screen shown after the service reports a successful call order; its only
 		/// button returns to the home screen.
 		/// </summary>
-		private class CumutatorSuccessView : TypicalScreen, IAScreenable, ISipScreenable, IScreenable
+		private class ComutatorSuccessView : TypicalScreen, IAScreenable, ISipScreenable, IScreenable
 		{
 			private MainMenu emptyMenu;
 			private ArrangementControl buttons;
 			private ScrollableControl contents = new ScrollableControl();
 
-			public CumutatorSuccessView() : base()
+			public ComutatorSuccessView() : base()
 			{
 				Label l=new Label();
 				l.Text="Звонок успешно заказан";
@@ -386,19 +386,16 @@ namespace IXTADOR.Interface.PPC
 				{
 					if(pe.ResultCode == 0 && pe.ProtocolState == ProtocolState.OK)
 					{
-						CumutatorSuccessView csv;
 						// The call counts as ordered only when the payment state is Зачислен and
 						// the service result code is 0; otherwise the service's ResultValue text
 						// is added to the error message.
 						if(c.State == PaymentState.Payed && c.ResultCode == 0)
 						{
-							csv = new CumutatorSuccessView();
-							ScreenManager.GoForward(csv);
+							ScreenManager.GoForward(new ComutatorSuccessView());
 						}
 						else
 						{
-							string errMessage = c.ResultValue;
-							ScreenManager.ShowMessageBox("Звонок не состоялся. "+errMessage,
+							ScreenManager.ShowMessageBox("Звонок не состоялся. "+c.ResultValue,
 								"Ошибка",MessageBoxButtons.OK,MessageBoxIcon.Exclamation,MessageBoxDefaultButton.Button1);
 						}
 
