@@ -149,7 +149,7 @@ namespace IXTADOR.Interface.PPC
 			l.Add(b);
 			l.PayBillsToServer(
                 new ProgressDelegate(
-                    ScreenManager.ShowModalWaitScreenUncancellabe), 
+                    ScreenManager.ShowModalWaitScreenUncancellable), 
 			                    new ProtocolHandler(
 					delegate(object o, ProtocolResultEventArgs pe)
 					{

@@ -16,7 +16,7 @@ namespace IXTADOR.Interface.PPC
 		/// <summary>
 		/// Header text for this screen; HeaderText always returns it.
 		/// </summary>
-		public const string MSG_WELCUM="Добро пожаловать!";
+		public const string MSG_WELCOME="Добро пожаловать!";
 
 		/// <summary>
 		/// AutoScroll is on because the password label, field and link can be appended after
@@ -179,7 +179,7 @@ namespace IXTADOR.Interface.PPC
 
 		public override string HeaderText {
 			get {
-				return LoginScreen.MSG_WELCUM;
+				return LoginScreen.MSG_WELCOME;
 			}
 			set { }
 		}

@@ -78,7 +78,7 @@ namespace IXTADOR.Interface.PPC
 				{
 					// The result handler returns home before showing the server message, whatever
 					// the outcome.
-					pj.DoJoke(new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellabe),
+					pj.DoJoke(new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellable),
 						(obj1, pe) =>
 						{
 							ScreenManager.GoHome();

@@ -21,11 +21,11 @@ namespace IXTADOR.Interface.PPC {
             Label lPasswordValue = new Label();
             // Read once in the constructor; later changes to the password are not reflected.
             lPasswordValue.Text = Global.User.Password;
-            Font defaulFont = VisualStyle.PlainTextFont;
+            Font defaultFont = VisualStyle.PlainTextFont;
             
             // One point larger than the plain-text font and bold, e.g. a 9-point font becomes
             // 10-point bold.
-            lPasswordValue.Font = new Font(defaulFont.Name, defaulFont.Size+1, FontStyle.Bold);
+            lPasswordValue.Font = new Font(defaultFont.Name, defaultFont.Size+1, FontStyle.Bold);
             
             contents.Controls.Add(lPasswordValue);
 

@@ -389,7 +389,7 @@ namespace IXTADOR.Interface.PPC{
         public static void ShowModalWaitScreen(IProgressGenerator generator) {
             ScreenManager.GoForward(new ModalProgressScreen(generator));
         }
-        public static void ShowModalWaitScreenUncancellabe(IProgressGenerator generator) {
+        public static void ShowModalWaitScreenUncancellable(IProgressGenerator generator) {
             ScreenManager.GoForward(new ModalProgressScreen(generator, false));
         }
         #endregion

@@ -57,7 +57,7 @@ namespace IXTADOR.Interface.PPC{
 						selJoke.Fields["sms_text"].value = sms.Value;
 						// The wait screen cannot be cancelled here. After the result message the
 						// whole stack unwinds to the home screen, not just one level back.
-						selJoke.DoJoke(ScreenManager.ShowModalWaitScreenUncancellabe, 
+						selJoke.DoJoke(ScreenManager.ShowModalWaitScreenUncancellable, 
 										delegate (object s, ProtocolResultEventArgs pe){
 											ScreenManager.ShowMessageBox(pe.Message);
 											ScreenManager.GoHome();

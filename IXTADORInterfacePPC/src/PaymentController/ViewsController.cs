@@ -225,7 +225,7 @@ namespace IXTADOR.Interface.PPC.PaymentController
             // добавляем в нему наш избранный
             pl.Add(favorite);
             // отправляем на сервер, наш список
-            pl.Pay(handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellabe),
+            pl.Pay(handler: new IXTADOR.Core.ProgressDelegate(ScreenManager.ShowModalWaitScreenUncancellable),
                    proto: (obj, pe) =>
                     {
                         // проверяем результат
