@@ -50,7 +50,7 @@ namespace IXTADOR.Interface.PPC {
 
 		}
 		
-		#region Overriden Methods
+		#region Overridden Methods
 
 		public override string HeaderText {
 			get {

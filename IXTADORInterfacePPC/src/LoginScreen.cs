@@ -175,7 +175,7 @@ namespace IXTADOR.Interface.PPC
 			return true;
 		}
 
-		#region Overriden Methods
+		#region Overridden Methods
 
 		public override string HeaderText {
 			get {

@@ -17,7 +17,7 @@ namespace IXTADOR.Interface.PPC
 
 		private ArrangementControl butView;
 
-		#region SingleTone
+		#region Singleton
 		public static MainScreen Instance
 		{
 			get

@@ -14,7 +14,7 @@ namespace IXTADOR.Interface.PPC
     public class PasswordTip : TypicalScreen, IAScreenable
     {
 
-        #region Событя
+        #region События
         /// <summary>
         /// Событие, сигнализирующее о
         /// нажатии на кнопку Пропустить

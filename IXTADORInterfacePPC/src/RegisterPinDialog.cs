@@ -17,7 +17,7 @@ namespace IXTADOR.Interface.PPC
         Label lInfo = new Label();
         ScrollableControl contents = new ScrollableControl();
 
-        #region  онструкторы
+        #region Конструкторы
 
         public RegisterPinDialog()
         {
@@ -34,7 +34,7 @@ namespace IXTADOR.Interface.PPC
 
         #endregion
 
-        #region ѕереопределяемые методы / свойства
+        #region Переопределяемые методы / свойства
         public override string HeaderText
         {
             get

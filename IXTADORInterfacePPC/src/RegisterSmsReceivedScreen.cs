@@ -36,7 +36,7 @@ namespace IXTADOR.Interface.PPC {
             contents.Controls.Add(l2);
         }
         
-        #region Overriden Methods
+        #region Overridden Methods
         public override string HeaderText  {
             get { return "Регистрация завершена!";}
             set {}

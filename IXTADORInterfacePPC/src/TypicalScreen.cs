@@ -11,7 +11,7 @@ namespace IXTADOR.Interface.PPC
     /// </summary>
     public abstract class TypicalScreen : Control, IScreenable
     {
-        #region Abstrack members
+        #region Abstract members
 
         /// <summary>
         /// Заголовок view
