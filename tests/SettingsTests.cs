@@ -80,7 +80,7 @@ namespace IXTADOR.Tests
 		public void UpdateViewFindsTheNewVersionAndDownloadsTheCab()
 		{
 			run.SignUp();
-			UpdateView view = Open<UpdateView>(Open<SettingsMenu>(run.Current, "OnSettingsActivate"), "OnStuff");
+			UpdateView view = Open<UpdateView>(Open<SettingsMenu>(run.Current, "OnSettingsActivate"), "OnUpdatesActivate");
 			string cab = Path.Combine(Global.AppPath, "app.cab");
 			File.Delete(cab);
 			int shown = 0;
@@ -110,7 +110,7 @@ namespace IXTADOR.Tests
 		public void UpdatePeriodIsSavedAndOnceOverTheMainScreenChecksByItself()
 		{
 			run.SignUp();
-			UpdateView view = Open<UpdateView>(Open<SettingsMenu>(run.Current, "OnSettingsActivate"), "OnStuff");
+			UpdateView view = Open<UpdateView>(Open<SettingsMenu>(run.Current, "OnSettingsActivate"), "OnUpdatesActivate");
 			Control.ControlCollection items = ProgramRun.Get<ScrollableControl>(view, "contents").Controls;
 			try
 			{

@@ -167,10 +167,10 @@ namespace IXTADOR.Interface.PPC
                     // Without cancel the menu stays empty.
                     if (canCancel)
                     {
-                        MenuItem accept = new MenuItem();
-                        accept.Text = "Отменить";
-                        accept.Click += new EventHandler(OnCancel);
-                        mmenu.MenuItems.Add(accept);
+                        MenuItem cancel = new MenuItem();
+                        cancel.Text = "Отменить";
+                        cancel.Click += new EventHandler(OnCancel);
+                        mmenu.MenuItems.Add(cancel);
                     }
                 }
 

@@ -10,7 +10,7 @@ namespace IXTADOR.Interface.PPC
     public class SettingsMenu : ArrangementControl, ISipScreenable
     {
         protected AlphaImageControl btnAuth = null;
-        protected AlphaImageControl btnSettings = null;
+        protected AlphaImageControl btnUpdates = null;
 
         /// <summary>
         /// Конструктор по умолчанию.
@@ -25,16 +25,16 @@ namespace IXTADOR.Interface.PPC
             btnAuth.Click += new EventHandler(OnAuthActivate);
             Controls.Add(btnAuth);
 
-            btnSettings = new AlphaImageControl("updates_actv.png", "updates_psv.png");
-            btnSettings.Click += new EventHandler(OnStuff);
+            btnUpdates = new AlphaImageControl("updates_actv.png", "updates_psv.png");
+            btnUpdates.Click += new EventHandler(OnUpdatesActivate);
             // Both buttons get the auth button's size so each fills exactly one pilot cell.
-            btnSettings.Size = btnAuth.Size;
-            Controls.Add(btnSettings);
+            btnUpdates.Size = btnAuth.Size;
+            Controls.Add(btnUpdates);
 
             this.PilotSize = btnAuth.Size;
         }
 
-        protected virtual void OnStuff(object sender, EventArgs e)
+        protected virtual void OnUpdatesActivate(object sender, EventArgs e)
         {
             ScreenManager.GoForward(new UpdateView());
         }

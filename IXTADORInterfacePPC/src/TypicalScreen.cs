@@ -130,7 +130,7 @@ namespace IXTADOR.Interface.PPC
             int wOffset = 1;
 
             // прибавка
-            int addScaver = Buttons == null ? 0 : Buttons.Height;
+            int buttonsHeight = Buttons == null ? 0 : Buttons.Height;
 
             // вычисляем прямоугольник для заголовка
             Rectangle headerRect = new Rectangle(hOffset, wOffset,
@@ -140,7 +140,7 @@ namespace IXTADOR.Interface.PPC
             Rectangle frameRect = new Rectangle(hOffset,
                 headerHeight + wOffset,
                 ClientRectangle.Width - 2 * hOffset,
-                ClientRectangle.Height - addScaver - headerHeight - 2 * wOffset);
+                ClientRectangle.Height - buttonsHeight - headerHeight - 2 * wOffset);
 
             // если доступно рисование заголовка - рисуем
             if (drawHeader)
