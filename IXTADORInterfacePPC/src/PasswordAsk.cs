@@ -64,7 +64,7 @@ namespace IXTADOR.Interface.PPC
 
             mskPassword.Font = VisualStyle.InputTextFont;
             mskPassword.StdInputMask = MaskedEdit.InputMaskType.RomanOrNumbersOnly;
-            mskPassword.PasswordChar = (Char)'*';
+            mskPassword.PasswordChar = '*';
             // This can re-enable cbStorePass while the password option is off, because both
             // handlers write its Enabled state.
             mskPassword.TextChanged += (o, e) => { cbStorePass.Enabled = (mskPassword.Text != string.Empty); };
