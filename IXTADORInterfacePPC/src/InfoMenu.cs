@@ -24,14 +24,12 @@ namespace IXTADOR.Interface.PPC{
 		}
 
 		private void OnHelp(object sender, EventArgs e){
-			HelpView hView = new HelpView();
-			ScreenManager.GoForward(hView);
+			ScreenManager.GoForward(new HelpView());
 
 		}
 
 		private void OnAbout(object sender, EventArgs e){
-			AboutView aboutView = new AboutView();
-			ScreenManager.GoForward(aboutView);
+			ScreenManager.GoForward(new AboutView());
 		}
 
 		/// <summary>

@@ -310,40 +310,29 @@ namespace IXTADOR.Interface.PPC{
 		}
 
         public static DialogResult ShowMessageBox(string text) {
-            DialogResult res;
             // One lock for all message boxes, so only one is open at a time even from other
             // threads.
             Monitor.Enter(ScreenManager.lockObj);
             try {
-                res = DialogResult.None;
-                res = MessageBox.Show(text);
-                return res;
+                return MessageBox.Show(text);
             } finally {
                 Monitor.Exit(ScreenManager.lockObj);
             }
         }
 
         public static DialogResult ShowMessageBox(string text, string caption) {
-            DialogResult res;
             Monitor.Enter(ScreenManager.lockObj);
             try {
-                res = DialogResult.None;
-
-                res = MessageBox.Show(text, caption);
-                return res;
+                return MessageBox.Show(text, caption);
             } finally {
                 Monitor.Exit(ScreenManager.lockObj);
             }
         }
 
         public static DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defbut) {
-            DialogResult res;
             Monitor.Enter(ScreenManager.lockObj);
             try {
-                res = DialogResult.None;
-
-                res = MessageBox.Show(text, caption, buttons, icon, defbut);
-                return res;
+                return MessageBox.Show(text, caption, buttons, icon, defbut);
             } finally {
                 Monitor.Exit(ScreenManager.lockObj);
             }
@@ -374,9 +363,7 @@ namespace IXTADOR.Interface.PPC{
                         icon = MessageBoxIcon.None;
                         break;
                 }
-                DialogResult res = DialogResult.Abort;
-                res = MessageBox.Show(dlgMsg.text, dlgMsg.caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
-                return res;
+                return MessageBox.Show(dlgMsg.text, dlgMsg.caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
             } finally {
                 Monitor.Exit(ScreenManager.lockObj);
             }
