@@ -135,7 +135,7 @@ namespace IXTADOR.Tests
 			run.Do(() => Global.User.Login = "");
 			Global.LoadSettings();
 			Assert.Equal(user[0], Global.User.Login);
-			Assert.IsType<MainScreen>(run.Do(() => typeof(mwForm).GetProperty("FirstForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Form)));
+			Assert.IsType<MainScreen>(run.Do(() => typeof(mwForm).GetProperty("FirstScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Form)));
 		}
 
 		/// <summary>A paint of the control and the paint that its own Refresh leads to</summary>

@@ -60,10 +60,10 @@ namespace IXTADOR.Interface.PPC
 			WindowState = FormWindowState.Normal;
 			Show();
 			
-			ScreenManager.GoForward(FirstForm);
+			ScreenManager.GoForward(FirstScreen);
 		}
 		
-		private IScreenable FirstForm
+		private IScreenable FirstScreen
 		{
 			get{
 				User.Status status = Global.User.State;
