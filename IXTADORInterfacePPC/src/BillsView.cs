@@ -148,7 +148,7 @@ namespace IXTADOR.Interface.PPC
 			l.Add(b);
 			l.PayBillsToServer(
                 new ProgressDelegate(
-                    ScreenManager.ShowModalWaitScreenUncancellabe), 
+                    ScreenManager.ShowModalWaitScreenUncancellable), 
 			                    new ProtocolHandler(
 					delegate(object o, ProtocolResultEventArgs pe)
 					{
