@@ -262,7 +262,7 @@ namespace IXTADOR.Basics {
 							// lookup and throws on the status assignment.
 							int billId = int.Parse(reader.GetAttribute("id"));
 							int stateId = int.Parse(reader.GetAttribute("status"));
-							(this[billId] as Bill).StatusId = stateId;
+							this[billId].StatusId = stateId;
 						}
 					}
 					

@@ -128,7 +128,7 @@ namespace IXTADOR.Basics
 		{
 			FieldGroup res = new FieldGroup();
 			res.id			= id;
-			foreach (FieldItem fi in this) res.elems.Add((FieldItem)fi.Clone());
+			foreach (FieldItem fi in this) res.elems.Add(fi.Clone());
 
 			return res;
 		}

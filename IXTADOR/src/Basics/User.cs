@@ -188,7 +188,7 @@ namespace IXTADOR.Basics
 			HTTPConnection conn = new HTTPConnection();
 
 			if (handler != null) handler(conn);
-			conn.Send((IProtocol ) this );
+			conn.Send( this );
 
 		}
 
@@ -199,7 +199,7 @@ namespace IXTADOR.Basics
 
 			HTTPConnection conn = new HTTPConnection();
 			if (handler != null) handler(conn);
-			conn.Send((IProtocol ) this );
+			conn.Send( this );
 		}
 		public void Register(ProgressDelegate handler, ProtocolHandler proto)
 		{
@@ -209,7 +209,7 @@ namespace IXTADOR.Basics
 		
 			HTTPConnection conn = new HTTPConnection();
 			if (handler != null) handler(conn);
-			conn.Send((IProtocol ) this );
+			conn.Send( this );
 		}
 
 		public void CheckToExist(ProgressDelegate handler, ProtocolHandler proto, bool needCheckToExist)
