@@ -18,13 +18,13 @@ namespace IXTADOR.Basics.Jokes
                 switch (person)
                 {
                     case JokePerson.Anonimous:
-                        Recipient = Jokes.Instance.JokesTree[469];
+                        Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONIMOUS];
                         break;
                     case JokePerson.Myself:
-                        Recipient = Jokes.Instance.JokesTree[199];
+                        Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_MYSELF];
                         break;
                     case JokePerson.Person:
-                        Recipient = Jokes.Instance.JokesTree[470];
+                        Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_PERSON];
                         break;
                 }
             }
