@@ -9,7 +9,7 @@ namespace IXTADOR.Basics.Jokes
 {
     public class Jokes : IXmlStorable, IXmlSerializable
     {
-        public const int PRV_ID_ANONIMOUS = 469;
+        public const int PRV_ID_ANONYMOUS = 469;
         public const int PRV_ID_MYSELF = 199;
         public const int PRV_ID_PERSON = 470;
         /// <summary>

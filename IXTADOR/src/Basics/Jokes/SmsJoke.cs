@@ -18,7 +18,7 @@ namespace IXTADOR.Basics.Jokes
                 switch (person)
                 {
                     case JokePerson.Anonimous:
-                        Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONIMOUS];
+                        Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONYMOUS];
                         break;
                     case JokePerson.Myself:
                         Recipient = Jokes.Instance.JokesTree[Jokes.PRV_ID_MYSELF];
