@@ -333,10 +333,10 @@ namespace IXTADOR.Basics
                 // int.MinValue and float.MinValue mark a missing or unparseable value. An entry
                 // with any such marker, or with no name, is not added, but its children are still
                 // parsed.
-                int parentId = int.MinValue;
+                int id = int.MinValue;
                 string name = null;
                 int pos = int.MinValue;
-                int id = 0;
+                int parentId = 0;
                 string com = string.Empty;
                 float cms = float.MinValue;
                 // max and min keep their default zero when absent. Money.Parse throws on malformed
@@ -428,16 +428,16 @@ namespace IXTADOR.Basics
                         string sid = node.Attributes.GetNamedItem("id").Value;
                         try
                         {
-                            parentId = sid == null ? int.MinValue : int.Parse(sid);
+                            id = sid == null ? int.MinValue : int.Parse(sid);
                         }
                         catch
                         {
-                            parentId = int.MinValue;
+                            id = int.MinValue;
                         }
                     }
                     else
                     {
-                        parentId = int.MinValue;
+                        id = int.MinValue;
                     }
                     if (node.Attributes.GetNamedItem("name") != null)
                         name = node.Attributes.GetNamedItem("name").Value;
@@ -450,16 +450,16 @@ namespace IXTADOR.Basics
                         string sid = node.Attributes.GetNamedItem("pid").Value;
                         try
                         {
-                            parentId = sid == null ? int.MinValue : int.Parse(sid);
+                            id = sid == null ? int.MinValue : int.Parse(sid);
                         }
                         catch
                         {
-                            parentId = int.MinValue;
+                            id = int.MinValue;
                         }
                     }
                     else
                     {
-                        parentId = int.MinValue;
+                        id = int.MinValue;
                     }
 
                     if (node.Attributes.GetNamedItem("pn") != null)
@@ -475,42 +475,40 @@ namespace IXTADOR.Basics
                 {
                     try
                     {
-                        id = int.Parse(parent.Value);
+                        parentId = int.Parse(parent.Value);
                     }
                     catch
                     {
-                        id = int.MinValue;
+                        parentId = int.MinValue;
                     }
                 }
                 else if (parent2 != null)
                 {
                     try
                     {
-                        id = int.Parse(parent2.Value);
+                        parentId = int.Parse(parent2.Value);
                     }
                     catch
                     {
-                        id = int.MinValue;
+                        parentId = int.MinValue;
                     }
                 }
                 else
                 {
-                    id = 0;
+                    parentId = 0;
                 }
 
-                if (parentId != int.MinValue && id != int.MinValue && name != null && pos != int.MinValue && cms != float.MinValue)
+                if (id != int.MinValue && parentId != int.MinValue && name != null && pos != int.MinValue && cms != float.MinValue)
                 {
                     if (isCorrect)
                     {
-                        Provider prov = new Provider(parentId, fgrp);
+                        Provider prov = new Provider(id, fgrp);
                         prov.isDir = dir;
-                        // The local names are inverted: parentId holds this node's own id and id
-                        // holds its parent's id.
-                        prov.id = parentId;
+                        prov.id = id;
                         prov.name = name == null ? string.Empty : name;
                         prov.pos = pos;
                         prov.fullName = com == null ? string.Empty : com;
-                        prov.parentId = id;
+                        prov.parentId = parentId;
                         prov.cms = cms;
                         prov.maxAmount = max;
                         prov.minAmount = min;
