@@ -296,9 +296,9 @@ namespace IXTADOR.Tests
 
 			List<ContactBankItem> items = new List<ContactBankItem>();
 			tree.GetContactBanks(Progress, Keep, "0", "0", items);
-			tree.GetContactBanks(Progress, Keep, "1", items.First(i => i.Filter == "Москва").Level, items);
-			tree.GetContactBanks(Progress, Keep, "2", items.First(i => i.Filter == "Зеленоград").Level, items);
-			Assert.Equal(new[] { "1003" }, items.Select(i => i.Level));
+			tree.GetContactBanks(Progress, Keep, "1", items.First(i => i.Name == "Москва").Id, items);
+			tree.GetContactBanks(Progress, Keep, "2", items.First(i => i.Name == "Зеленоград").Id, items);
+			Assert.Equal(new[] { "1003" }, items.Select(i => i.Id));
 		}
 
 		[Fact]

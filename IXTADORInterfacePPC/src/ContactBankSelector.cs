@@ -58,7 +58,7 @@ namespace IXTADOR.Interface.PPC
 
         /// <summary>
         /// level "0", "1" or "2" picks the combo that receives the items, and filter is the parent
-        /// item's Level ("0" at the root). success is set inside the callback, so it is true on
+        /// item's Id ("0" at the root). success is set inside the callback, so it is true on
         /// return only if the callback ran before GetContactBanks returned.
         /// </summary>
         private static bool LoadBankItems(string level, string filter, List<ContactBankItem> items)
@@ -90,7 +90,7 @@ namespace IXTADOR.Interface.PPC
             if (boxRegion.SelectedItem == null)
                 return;
 
-            LoadBankItems("1", ((ContactBankItem)boxRegion.SelectedItem).Level, new List<ContactBankItem>());
+            LoadBankItems("1", ((ContactBankItem)boxRegion.SelectedItem).Id, new List<ContactBankItem>());
         }
 
         private void boxCity_SelectedValueChanged(object sender, EventArgs e)
@@ -100,7 +100,7 @@ namespace IXTADOR.Interface.PPC
             if (boxCity.SelectedItem == null)
                 return;
 
-            LoadBankItems("2", ((ContactBankItem)boxCity.SelectedItem).Level, new List<ContactBankItem>());
+            LoadBankItems("2", ((ContactBankItem)boxCity.SelectedItem).Id, new List<ContactBankItem>());
         }
 
         private void boxBank_SelectedValueChanged(object sender, EventArgs e)

@@ -246,7 +246,7 @@ namespace IXTADOR.Interface.PPC
 						{
 							ScreenManager.GoBack();
 							ContactBankItem bank = (ContactBankItem)obank;
-							extras[0].Text = bank.Level;
+							extras[0].Text = bank.Id;
 						});
 				});
 		}

@@ -2,34 +2,34 @@ namespace IXTADOR.Basics
 {
     public class ContactBankItem
     {
-        private string level;
-        private string filter;
+        private string id;
+        private string name;
 
-        public ContactBankItem(string level, string filter)
+        public ContactBankItem(string id, string name)
         {
-            this.level = level;
-            this.filter = filter;
+            this.id = id;
+            this.name = name;
         }
 
-        public string Level
+        public string Id
         {
             get
             {
-                return level;
+                return id;
             }
         }
 
-        public string Filter
+        public string Name
         {
             get
             {
-                return filter;
+                return name;
             }
         }
 
         public override string ToString()
         {
-            return this.filter;
+            return this.name;
         }
     }
 }
