@@ -336,9 +336,9 @@ namespace IXTADOR.Basics
 						{
 							if( unknownFavorites == null ) unknownFavorites = new FavoriteList();
 							fp.Fields = new FieldGroup( prvID );
-							FieldItem caption = FieldItem.DefaultAccount;
-							caption.value = Account;
-							fp.Fields.Add( caption );
+							FieldItem accountField = FieldItem.DefaultAccount;
+							accountField.value = Account;
+							fp.Fields.Add( accountField );
 							unknownFavorites.Add( fp );
 						} 
 

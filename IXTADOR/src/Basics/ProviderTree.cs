@@ -93,9 +93,9 @@ namespace IXTADOR.Basics
         /// </summary>
         public ProviderTree GetProviders(int id)
         {
-            ProviderTree sets = new ProviderTree();
-            foreach (Provider provider in this) if (id == provider.parentId) sets.Add(provider);
-            return sets;
+            ProviderTree children = new ProviderTree();
+            foreach (Provider provider in this) if (id == provider.parentId) children.Add(provider);
+            return children;
         }
 
         public FieldGroup GetFieldGroup(int id)
