@@ -142,7 +142,7 @@ namespace IXTADOR.Basics
 
 		public XmlSchema GetSchema()
 		{
-			return Global.DefaultXmlShema;
+			return Global.DefaultXmlSchema;
 		}
 
 		public virtual void WriteXml(XmlWriter writer)

@@ -168,7 +168,7 @@ namespace IXTADOR.Basics
 		#region IXmlSerializable Members
 		public XmlSchema GetSchema()
 		{
-			return IXTADOR.Core.Global.DefaultXmlShema;
+			return IXTADOR.Core.Global.DefaultXmlSchema;
 		}
 
 		public void ReadXml(XmlReader reader)

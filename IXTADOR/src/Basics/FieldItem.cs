@@ -91,7 +91,7 @@ namespace IXTADOR.Basics
 		#region IXmlSerializable Implementation
 		public XmlSchema GetSchema()
 		{
-			return IXTADOR.Core.Global.DefaultXmlShema;
+			return IXTADOR.Core.Global.DefaultXmlSchema;
 		}
 
 		public void ReadXml(XmlReader reader)

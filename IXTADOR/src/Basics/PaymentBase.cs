@@ -318,7 +318,7 @@ namespace IXTADOR.Basics
 		/// <returns></returns>
 		public XmlSchema GetSchema()
 		{
-			return Global.DefaultXmlShema; //we don't realy serialize it
+			return Global.DefaultXmlSchema; //we don't realy serialize it
 		}
 
 		/// <summary>

@@ -256,7 +256,7 @@ namespace IXTADOR.Basics
 		#region IXmlSerializable Implementation
 		public virtual XmlSchema GetSchema()
 		{
-			return IXTADOR.Core.Global.DefaultXmlShema;
+			return IXTADOR.Core.Global.DefaultXmlSchema;
 		}
 
 		public virtual void ReadXml(XmlReader reader)

@@ -175,7 +175,7 @@ namespace IXTADOR.Basics
 
         public XmlSchema GetSchema()
         {
-            return Global.DefaultXmlShema;
+            return Global.DefaultXmlSchema;
         }
 
         public void ReadXml(XmlReader reader)

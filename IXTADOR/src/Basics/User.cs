@@ -240,7 +240,7 @@ namespace IXTADOR.Basics
 
 		public XmlSchema GetSchema()
 		{
-			return Global.DefaultXmlShema;
+			return Global.DefaultXmlSchema;
 		}
 
 		public virtual void ReadXml(XmlReader reader)

@@ -54,7 +54,7 @@ namespace IXTADOR.Core
 		#region IXmlSerializable members
 		public XmlSchema GetSchema()
 		{
-			return Global.DefaultXmlShema;
+			return Global.DefaultXmlSchema;
 		}
 
 

@@ -139,7 +139,7 @@ namespace IXTADOR.Core
 		public static string FullVersion = VersionPrefix +" "+ CoreVersion;
 		
 		///<summary>Shared xml schema</summary>
-		public static XmlSchema DefaultXmlShema = new XmlSchema();
+		public static XmlSchema DefaultXmlSchema = new XmlSchema();
 
 		/// <summary>
 		/// Writes note to log file using default settings

@@ -1069,7 +1069,7 @@ namespace IXTADOR.Net
 
         public XmlSchema GetSchema()
         {
-            return Global.DefaultXmlShema;
+            return Global.DefaultXmlSchema;
         }
 
         public void ReadXml(XmlReader reader)

@@ -148,7 +148,7 @@ namespace IXTADOR.Basics.Jokes
 
         public XmlSchema GetSchema()
         {
-            return Global.DefaultXmlShema;
+            return Global.DefaultXmlSchema;
         }
 
         #endregion
