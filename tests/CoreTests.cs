@@ -72,9 +72,9 @@ namespace IXTADOR.Tests
 			Assert.Equal(12, Money.Parse("12.50").Rub);
 			Assert.Equal(50, Money.Parse("12.50").Cop);
 			// 2% of 1000 is 20, capped at 15, and a minimum of 30 lifts it again
-			Assert.Equal("1015.00", Money.Parse("1000").ComissionUp(2, new Money(15, 0), new Money()).ToString());
-			Assert.Equal("1030.00", Money.Parse("1000").ComissionUp(2, new Money(), new Money(30, 0)).ToString());
-			Assert.Equal("0.00", new Money().ComissionUp(2, new Money(), new Money(30, 0)).ToString());
+			Assert.Equal("1015.00", Money.Parse("1000").CommissionUp(2, new Money(15, 0), new Money()).ToString());
+			Assert.Equal("1030.00", Money.Parse("1000").CommissionUp(2, new Money(), new Money(30, 0)).ToString());
+			Assert.Equal("0.00", new Money().CommissionUp(2, new Money(), new Money(30, 0)).ToString());
 			Assert.Throws<ArgumentException>(() => Money.Parse(""));
 		}
 

@@ -122,7 +122,7 @@ namespace IXTADOR.Tests
 			Payment pay = new Payment(null, Global.Providers[202]);
 			pay.Fields.Account.value = "9161234567";
 			pay.ToAmount = Money.Parse("50.00");
-			pay.FromAmount = pay.ToAmount.ComissionUp(pay.Recipient.cms, pay.Recipient.maxAmount, pay.Recipient.minAmount);
+			pay.FromAmount = pay.ToAmount.CommissionUp(pay.Recipient.cms, pay.Recipient.maxAmount, pay.Recipient.minAmount);
 			pay.GenerateTxn();
 			PaymentList list = new PaymentList();
 			list.Add(pay);

@@ -133,7 +133,7 @@ namespace IXTADOR.Interface.PPC
 					delegate(object sender, EventArgs e)
 					{
 						pvFromAmount.Param = MSG_TOAMOUNT;
-						fromAmount = moneyEditor.Value.ComissionUp(cms,	payment.Recipient.maxAmount, payment.Recipient.minAmount);
+						fromAmount = moneyEditor.Value.CommissionUp(cms,	payment.Recipient.maxAmount, payment.Recipient.minAmount);
 						pvFromAmount.Value = fromAmount.ToString("full");
 						pvFromAmount.Refresh();
 					}
@@ -164,7 +164,7 @@ namespace IXTADOR.Interface.PPC
 				}
 				
 				pvFromAmount.Param = MSG_TOAMOUNT;
-				fromAmount = moneyEditor.Value.ComissionUp(cms, payment.Recipient.maxAmount, payment.Recipient.minAmount);
+				fromAmount = moneyEditor.Value.CommissionUp(cms, payment.Recipient.maxAmount, payment.Recipient.minAmount);
 				pvFromAmount.Value = fromAmount.ToString("full");
 				contents.Controls.Add(pvFromAmount);
 			}

@@ -223,7 +223,7 @@ namespace IXTADOR.Server
 
 		/// <summary>
 		/// What the user pays: a fixed sum, or the amount with the commission (c, in percent)
-		/// kept within ma-a / mi-a, as Money.ComissionUp counts it
+		/// kept within ma-a / mi-a, as Money.CommissionUp counts it
 		/// </summary>
 		private static decimal Debit(XElement prv, decimal amount)
 		{

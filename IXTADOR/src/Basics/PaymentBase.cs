@@ -155,7 +155,7 @@ namespace IXTADOR.Basics
 		}
 		
 		/// <summary>
-		/// Money received by destination, depends on ComissionUp
+		/// Money received by destination, depends on CommissionUp
 		/// </summary>
 		public virtual Money ToAmount
 		{
@@ -172,7 +172,7 @@ namespace IXTADOR.Basics
 						if(Recipient.fixedSum.Value != 0)
 							m = (Money)Recipient.fixedSum.Clone();
 						else
-							m = (Money) from_amount.ComissionUp(Recipient.cms, Recipient.maxAmount, Recipient.minAmount).Clone();
+							m = (Money) from_amount.CommissionUp(Recipient.cms, Recipient.maxAmount, Recipient.minAmount).Clone();
 					}
 					// With no recipient, the received amount equals the sent amount.
 					if(m == null) m = (Money) from_amount.Clone();

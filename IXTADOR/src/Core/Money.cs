@@ -53,7 +53,7 @@ namespace IXTADOR.Core
         /// where a zero limit is skipped. Example: 1000 at 2% gives 1020; with max 15 it gives
         /// 1015. A zero amount returns zero with no minimum fee.
         /// </summary>
-        public Money ComissionUp(float cms, Money maxAmount, Money minAmount)
+        public Money CommissionUp(float cms, Money maxAmount, Money minAmount)
         {
             Money result = new Money();
             if (this.val == 0) return result;
