@@ -64,7 +64,7 @@ namespace IXTADOR.Core
 		public const string MSG_LK = "Личный кабинет";
 		public const string MSG_QIWI = "QIWI";
 		public const string MSK_APP_NAME = "QIWI в мобильном";
-		public const string PHONE_SEVICE = "9000000000";
+		public const string PHONE_SERVICE = "9000000000";
 
 		private static DateTimeFormatInfo dateTimeFormatTimeStamp = null;
 		public static DateTimeFormatInfo DateTimeFormatTimeStamp
@@ -206,21 +206,21 @@ namespace IXTADOR.Core
 		public static void Log(string note)
 		{
 			string text = note + "\r\n";
-			FileStream fstreal = null;
+			FileStream fstream = null;
 			try
 			{
-				fstreal = new FileStream(AppPath+"\\log.txt", FileMode.Append, FileAccess.Write);
+				fstream = new FileStream(AppPath+"\\log.txt", FileMode.Append, FileAccess.Write);
 				// The UTF-16 text is converted to code page 1251 bytes before it is appended to
 				// log.txt in the application folder.
 				byte[] buf = Encoding.Convert(Encoding.Unicode, Encoding.GetEncoding(1251), Encoding.Unicode.GetBytes(text));
-				fstreal.Write(buf, 0, buf.Length);
+				fstream.Write(buf, 0, buf.Length);
 			}
 			catch
 			{
 			}
 			finally
 			{
-				if (fstreal != null) try { fstreal.Close(); } catch {}
+				if (fstream != null) try { fstream.Close(); } catch {}
 			}
 		}
 		

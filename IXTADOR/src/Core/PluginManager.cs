@@ -14,7 +14,7 @@ namespace IXTADOR.Core
 
         public void LoadPlugins()
         {
-            Hashtable assemblys = new Hashtable();
+            Hashtable assemblies = new Hashtable();
             try
             {
                 if (!Directory.Exists(Global.AppPluginsPath)) return;
@@ -30,7 +30,7 @@ namespace IXTADOR.Core
                         assembly = Assembly.LoadFrom(s);
                         // Keyed by file path, so each library is inspected once; a library that
                         // fails to load is logged and left out.
-                        assemblys.Add(s, assembly);
+                        assemblies.Add(s, assembly);
                     }
                     catch (Exception ex)
                     {
@@ -39,7 +39,7 @@ namespace IXTADOR.Core
                 }
 
                 Type[] types;
-                foreach (Assembly asm in assemblys.Values)
+                foreach (Assembly asm in assemblies.Values)
                 {
                     try
                     {
