@@ -136,7 +136,7 @@ namespace IXTADOR.Net
         private Thread workThread = null;
         private bool isWorking = false;
         private bool isCancelled = false;
-        private bool extremalClose = false;
+        private bool emergencyClose = false;
         private object lockflag = new object();
 
         private bool isNeedsNextUrl = true;
@@ -234,7 +234,7 @@ namespace IXTADOR.Net
                 }
 
 
-                if (extremalClose)
+                if (emergencyClose)
                 {
                     return;
                 }
@@ -246,7 +246,7 @@ namespace IXTADOR.Net
                 }
             }
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 protocolState = ProtocolState.Cancel;
                 return;
@@ -364,7 +364,7 @@ namespace IXTADOR.Net
 
             status = NetworkStatus.Send;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -417,7 +417,7 @@ namespace IXTADOR.Net
 
             status = NetworkStatus.Receive;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -471,7 +471,7 @@ namespace IXTADOR.Net
             
             status = NetworkStatus.Parse;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -1102,7 +1102,7 @@ namespace IXTADOR.Net
         public void Dispose()
         {
             isCancelled = true;
-            extremalClose = true;
+            emergencyClose = true;
             QuietClose();
         }
 

@@ -7,17 +7,17 @@ namespace IXTADOR.Net
 {
 	public class ProtocolResultEventArgs: NetworkResultEventArgs
 	{
-		private ProtocolState 		protoError;
+		private ProtocolState 		protocolState;
 		private XmlReader	 		response;
 		private int					resultCode;
 		private DialogMessage	message;
 		private bool				handled = false;
 
 
-		public ProtocolResultEventArgs(ProtocolState protoError, Exception exception, XmlReader response, 
-			int resultCode) : base(protoError == ProtocolState.Cancel, exception)
+		public ProtocolResultEventArgs(ProtocolState protocolState, Exception exception, XmlReader response, 
+			int resultCode) : base(protocolState == ProtocolState.Cancel, exception)
 		{
-			this.protoError = protoError;
+			this.protocolState = protocolState;
 			this.response = response;
 			this.resultCode = resultCode;
 		}
@@ -26,7 +26,7 @@ namespace IXTADOR.Net
 		/// состояние протокола 
 		/// </summary>
 		public ProtocolState ProtocolState
-		{get{return protoError;}}
+		{get{return protocolState;}}
 
 		/// <summary>
 		/// ответ сервера если ProtocolState.OK, иначе null
