@@ -273,7 +273,7 @@ namespace IXTADOR.Core
                 buffer_bit = (buffer_bit + 1) & 7;
             }
 
-            return (int)branch & 0xFFFF;
+            return branch & 0xFFFF;
         }
 
         private static int[] createHuffmanTree(byte[] bits, int max_code)

@@ -84,7 +84,7 @@ namespace IXTADOR.Net
 			try
 			{
 				isDownloading = true;
-				m_resp = (HttpWebResponse) m_req.EndGetResponse(res);
+				m_resp = m_req.EndGetResponse(res);
 				dataBuffer = new byte[dataBlockSize];
 				// ContentLength is -1 when the server does not send it; the progress calculation
 				// then reports 0.
