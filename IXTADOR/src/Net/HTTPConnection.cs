@@ -788,7 +788,7 @@ namespace IXTADOR.Net
             request.Append(@"<request>");
             request.Append(@"<request-type>" + requestType.ToString() + "</request-type>");
 
-            if (requestType != 76)
+            if (requestType != (int)User.RequestType.Register)
             {
                 request.Append(@"<terminal-id>" + user.Login + @"</terminal-id>");
                 request.Append(@"<extra name=""password"">" + user.Password + @"</extra>");
