@@ -229,7 +229,7 @@ namespace IXTADOR.Net
                 // Ждем, пока идет обработка
                 while (isWorking && !isCancelled)
                 {
-                    Thread.Sleep(PROGRESS_VAL_FINISH);
+                    Thread.Sleep(100);
                     System.Windows.Forms.Application.DoEvents();
                 }
 
