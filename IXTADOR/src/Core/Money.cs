@@ -116,9 +116,7 @@ namespace IXTADOR.Core
                 numberInfo.NumberDecimalDigits = 2; // количество знаков после запятой
                 numberInfo.NumberDecimalSeparator = DELIM.ToString(); // разделитель целой и дробной частей числа
                 numberInfo.NumberGroupSeparator = ""; // разделитель групп целой части числа
-                int[] sizes;
-                sizes = new int[1] { 0 };
-                numberInfo.NumberGroupSizes = sizes;
+                numberInfo.NumberGroupSizes = new int[1] { 0 };
                 return numberInfo;
             }
         }
