@@ -53,7 +53,7 @@ namespace IXTADOR.Core
         /// where a zero limit is skipped. Example: 1000 at 2% gives 1020; with max 15 it gives
         /// 1015. A zero amount returns zero with no minimum fee.
         /// </summary>
-        public Money ComissionUp(float cms, Money maxAmount, Money minAmount)
+        public Money CommissionUp(float cms, Money maxAmount, Money minAmount)
         {
             Money result = new Money();
             if (this.val == 0) return result;
@@ -116,9 +116,7 @@ namespace IXTADOR.Core
                 numberInfo.NumberDecimalDigits = 2; // количество знаков после запятой
                 numberInfo.NumberDecimalSeparator = DELIM.ToString(); // разделитель целой и дробной частей числа
                 numberInfo.NumberGroupSeparator = ""; // разделитель групп целой части числа
-                int[] sizes;
-                sizes = new int[1] { 0 };
-                numberInfo.NumberGroupSizes = sizes;
+                numberInfo.NumberGroupSizes = new int[1] { 0 };
                 return numberInfo;
             }
         }

@@ -136,7 +136,7 @@ namespace IXTADOR.Net
         private Thread workThread = null;
         private bool isWorking = false;
         private bool isCancelled = false;
-        private bool extremalClose = false;
+        private bool emergencyClose = false;
         private object lockflag = new object();
 
         private bool isNeedsNextUrl = true;
@@ -229,12 +229,12 @@ namespace IXTADOR.Net
                 // Ждем, пока идет обработка
                 while (isWorking && !isCancelled)
                 {
-                    Thread.Sleep(PROGRESS_VAL_FINISH);
+                    Thread.Sleep(100);
                     System.Windows.Forms.Application.DoEvents();
                 }
 
 
-                if (extremalClose)
+                if (emergencyClose)
                 {
                     return;
                 }
@@ -246,7 +246,7 @@ namespace IXTADOR.Net
                 }
             }
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 protocolState = ProtocolState.Cancel;
                 return;
@@ -364,7 +364,7 @@ namespace IXTADOR.Net
 
             status = NetworkStatus.Send;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -417,7 +417,7 @@ namespace IXTADOR.Net
 
             status = NetworkStatus.Receive;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -471,7 +471,7 @@ namespace IXTADOR.Net
             
             status = NetworkStatus.Parse;
 
-            if (extremalClose)
+            if (emergencyClose)
             {
                 return;
             }
@@ -788,7 +788,7 @@ namespace IXTADOR.Net
             request.Append(@"<request>");
             request.Append(@"<request-type>" + requestType.ToString() + "</request-type>");
 
-            if (requestType != 76)
+            if (requestType != (int)User.RequestType.Register)
             {
                 request.Append(@"<terminal-id>" + user.Login + @"</terminal-id>");
                 request.Append(@"<extra name=""password"">" + user.Password + @"</extra>");
@@ -1069,7 +1069,7 @@ namespace IXTADOR.Net
 
         public XmlSchema GetSchema()
         {
-            return Global.DefaultXmlShema;
+            return Global.DefaultXmlSchema;
         }
 
         public void ReadXml(XmlReader reader)
@@ -1102,7 +1102,7 @@ namespace IXTADOR.Net
         public void Dispose()
         {
             isCancelled = true;
-            extremalClose = true;
+            emergencyClose = true;
             QuietClose();
         }
 
