@@ -126,7 +126,7 @@ namespace IXTADOR.Interface.PPC
 					case JokePerson.Anonimous:
 						// Each sender type reads its price from its own fixed JokesTree key.
 						this.lSumm.Text = cost + 
-							Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONIMOUS].fixedSum.ToString("full");
+							Jokes.Instance.JokesTree[Jokes.PRV_ID_ANONYMOUS].fixedSum.ToString("full");
 						break;
 					case JokePerson.Myself:
 						this.lSumm.Text = cost + 
