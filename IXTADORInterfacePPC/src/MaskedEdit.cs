@@ -21,7 +21,7 @@ namespace IXTADOR.Interface.PPC
         };
 
         private InputMaskType m_maskType;
-        private char m_inpChar = (char) ' ';
+        private char m_inpChar = ' ';
         private bool m_maskChg;
         private bool m_stdmaskChg;
         private Hashtable m_regexps;
