@@ -47,7 +47,7 @@ namespace IXTADOR.Interface.PPC
 			if(payment is Payment)
 			{
 				Payment p = payment as Payment;
-				if(p.Recipient!=null && p.Recipient.id==501)
+				if(p.Recipient!=null && p.Recipient.id==Provider.CONTACT_ID)
 				{
 					pv1 = new ParamVal("Код для получения: ", p.contactCode.ToString());
 					pv1.Location = new Point(leftMargin, h*cnt++);
