@@ -62,13 +62,13 @@ namespace IXTADOR.Interface.PPC{
 		}
 
 		#region Events
-		private EventHandler fi;
+		private EventHandler completeEdit;
 		/// <summary>
 		/// Subscribers are kept in a local field instead of the base event.
 		/// </summary>
 		public override event EventHandler CompleteEdit {
-			add { fi += value; }
-			remove { fi -= value; }
+			add { completeEdit += value; }
+			remove { completeEdit -= value; }
 		}
 		#endregion
 

@@ -12,7 +12,7 @@ namespace IXTADOR.Interface.PPC
 	/// </summary>
 	public class LoginEditor : TypicalScreen, IAScreenable, ISipScreenable
 	{
-		public const string MSG_WELCUM = "Добро пожаловать!";
+		public const string MSG_WELCOME = "Добро пожаловать!";
 
 		ArrangementControl buttons;
 
@@ -96,7 +96,7 @@ namespace IXTADOR.Interface.PPC
 
 		public override string HeaderText
 		{
-			get { return MSG_WELCUM; }
+			get { return MSG_WELCOME; }
             set { }
 		}
 

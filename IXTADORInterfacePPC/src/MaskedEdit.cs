@@ -533,13 +533,13 @@ namespace IXTADOR.Interface.PPC
                     }
                     case Keys.Right : case Keys.Down : 
                     {
-                        int nextPost = Next(curStart) ;
-                        if (nextPost != curStart) 
+                        int nextPos = Next(curStart) ;
+                        if (nextPos != curStart) 
                         {
-                            base.SelectionStart = nextPost;
+                            base.SelectionStart = nextPos;
                             base.SelectionLength = 1;
                         }
-                        m_caret = nextPost;
+                        m_caret = nextPos;
                         return true;
                     }
                     case Keys.Right | Keys.Shift : case Keys.Down | Keys.Shift : 
@@ -663,8 +663,8 @@ namespace IXTADOR.Interface.PPC
                     e.Handled = ((!Char.IsControl(e.KeyChar)) && (romans.IndexOf(Char.ToLower(e.KeyChar)) == -1));
                     break;
                 case InputMaskType.RomanOrNumbersOnly:
-                    string curletNums = digits + romans;
-                    e.Handled = ((!Char.IsControl(e.KeyChar)) && (curletNums.IndexOf(Char.ToLower(e.KeyChar)) == -1));
+                    string digitsAndRomans = digits + romans;
+                    e.Handled = ((!Char.IsControl(e.KeyChar)) && (digitsAndRomans.IndexOf(Char.ToLower(e.KeyChar)) == -1));
                     break;
                 case InputMaskType.MaskedType :
                     if (keyHandled) 

@@ -18,7 +18,7 @@ namespace IXTADOR.Interface.PPC {
 		/// Allows vendor to set value string, and it will show in the right of the control.
 		/// </summary>
 		public string val=String.Empty;
-		private Rectangle valParam;
+		private Rectangle recVal;
 		
 		private Font bold;
 		private StringFormat format;
@@ -54,7 +54,7 @@ namespace IXTADOR.Interface.PPC {
 
 			using(SolidBrush brush=new SolidBrush(VisualStyle.PlainTextForeColor)) {
 				e.Graphics.DrawString(param, bold,  brush, recParam, format);
-				e.Graphics.DrawString(val, this.Font, brush, valParam, format);
+				e.Graphics.DrawString(val, this.Font, brush, recVal, format);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace IXTADOR.Interface.PPC {
 			recParam=new Rectangle(0,0,param.Width, param.Height);
 			// The value box uses the label's height. E.g. label 60x14 and value 40x16 give
 			// (0,0,60,14) and (60,0,40,14), width at least 100, height 14.
-			valParam=new Rectangle(recParam.Right,0, val.Width, param.Height);
+			recVal=new Rectangle(recParam.Right,0, val.Width, param.Height);
 	
 			// Width only grows here; it never shrinks back.
 			if(this.Width<val.Width+param.Width) this.Width=val.Width+param.Width;
