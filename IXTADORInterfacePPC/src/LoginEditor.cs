@@ -7,8 +7,8 @@ using IXTADOR.Basics;
 
 namespace IXTADOR.Interface.PPC
 {
-	/// <summay>
-	///  ласс редактирования логина.
+	/// <summary>
+	/// Класс редактирования логина.
 	/// </summary>
 	public class LoginEditor : TypicalScreen, IAScreenable, ISipScreenable
 	{
@@ -20,7 +20,7 @@ namespace IXTADOR.Interface.PPC
         Label lLogin = new Label();
 		MaskedEdit mskLogin = new MaskedEdit();
         
-		#region  онструкторы
+		#region Конструкторы
 		public LoginEditor() 
 		{
 			MenuItemBack.Text = "Выход";
@@ -45,7 +45,7 @@ namespace IXTADOR.Interface.PPC
 		}
 		#endregion
 
-		#region ќбработчики событий
+		#region Обработчики событий
 		private void OnOK(object sender, EventArgs e)
 		{
             if (!Validate())
@@ -92,7 +92,7 @@ namespace IXTADOR.Interface.PPC
 
 		#endregion
 
-		#region ѕереопределяемые свойства/методы
+		#region Переопределяемые свойства/методы
 
 		public override string HeaderText
 		{

@@ -24,7 +24,7 @@ namespace IXTADOR.Interface.PPC
         LinkLabel llNoPin = new LinkLabel();
         ScrollableControl contents = new ScrollableControl();
 
-        #region  онструкторы
+        #region Конструкторы
 
 		public PinEditor(Mode mode)
 		{
@@ -107,7 +107,7 @@ namespace IXTADOR.Interface.PPC
 
         #endregion
 
-        #region ќбработчики событий
+        #region Обработчики событий
 
         private bool Validate()
         {
@@ -192,7 +192,7 @@ namespace IXTADOR.Interface.PPC
 		}
 		#endregion
 
-		#region ѕереопределяемые свойства / методы
+		#region Переопределяемые свойства / методы
 
 		public override string HeaderText
 		{
